@@ -6,9 +6,8 @@ using Csla.Data;
 using Csla.Validation;
 using Csla.Core;
 using System.Security.Permissions;
-using OtimizaCoreSF;
+using TalberiaCoreSF;
 using CoreLibrary;
-using Otimiza.Util.Library;
 using Mensagens;
 
 namespace FiscalLibrary.NotaFiscal.Series

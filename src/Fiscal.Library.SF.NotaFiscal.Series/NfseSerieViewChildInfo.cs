@@ -1,7 +1,7 @@
 using System;
 using System.Data;
 using System.Data.SqlClient;
-using OtimizaCoreSF;
+using TalberiaCoreSF;
 using Csla;
 using Csla.Data;
 

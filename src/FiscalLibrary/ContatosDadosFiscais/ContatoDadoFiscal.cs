@@ -43,7 +43,7 @@ namespace FiscalLibrary.ContatosDadosFiscais
 
         #region "Propriedades"
 
-        [DataObjectField(true, false), OtimizaCsla.NotNotifyPropertyChange]
+        [DataObjectField(true, false), TalberiaCsla.NotNotifyPropertyChange]
         public Guid ContatoId { get { return this._contatoId; } set { if (!this._contatoId.Equals(value)) { this._contatoId = value; this.PropertyHasChanged("ContatoId"); } } }
         public int MunicipioCodigoIBGE { get { return this._municipioCodigoIBGE; } set { if (!this._municipioCodigoIBGE.Equals(value)) { this._municipioCodigoIBGE = value; this.PropertyHasChanged("MunicipioCodigoIBGE"); } } }
         public bool RetemIR { get { return this._retemIR; } set { if (!this._retemIR.Equals(value)) { this._retemIR = value; this.PropertyHasChanged("RetemIR"); } } }
@@ -56,7 +56,7 @@ namespace FiscalLibrary.ContatosDadosFiscais
         {
             get 
             {
-                return Otimiza.Validations.CnpjValid(_cpfCnpj);
+                return Talberia.Validations.CnpjValid(_cpfCnpj);
             }
         }
 
@@ -440,9 +440,9 @@ namespace FiscalLibrary.ContatosDadosFiscais
         /// <param name="businessObject">Objeto de negócio (out)</param>
         /// <param name="verificarHasData">Verifica se a leitura retornou dados</param>
         /// <returns>Retorna Mensagem</returns>
-        public static OtimizaCoreSF.Mensagem TryGet(Guid contatoId, out ContatoDadoFiscal businessObject, bool verificarHasData)
+        public static TalberiaCoreSF.Mensagem TryGet(Guid contatoId, out ContatoDadoFiscal businessObject, bool verificarHasData)
         {
-            OtimizaCoreSF.Mensagem msg = new OtimizaCoreSF.Mensagem();
+            TalberiaCoreSF.Mensagem msg = new TalberiaCoreSF.Mensagem();
             businessObject = null;
             try
             {
@@ -450,12 +450,12 @@ namespace FiscalLibrary.ContatosDadosFiscais
             }
             catch (System.Exception e)
             {
-                OtimizaCoreSF.ExceptionHandlerBlock.CatchGetBlock(e, ref msg);
+                TalberiaCoreSF.ExceptionHandlerBlock.CatchGetBlock(e, ref msg);
                 return msg;
             }
             if (verificarHasData && !businessObject.HasData)
             {
-                msg = new OtimizaCoreSF.Mensagem(string.Format(OtimizaCoreSF.MensagemErroSF.RegistroNaoEncontrado, businessObject.GetType().Name));
+                msg = new TalberiaCoreSF.Mensagem(string.Format(TalberiaCoreSF.MensagemErroSF.RegistroNaoEncontrado, businessObject.GetType().Name));
                 return msg;
             }
             return msg;
@@ -469,7 +469,7 @@ namespace FiscalLibrary.ContatosDadosFiscais
         /// <param name="contatoId">Identificador</param>
         /// <param name="businessObject">Objeto de negócio (out)</param>
         /// <returns>Retorna Mensagem</returns>
-        public static OtimizaCoreSF.Mensagem TryGet(Guid contatoId, out ContatoDadoFiscal businessObject)
+        public static TalberiaCoreSF.Mensagem TryGet(Guid contatoId, out ContatoDadoFiscal businessObject)
         {
             return ContatoDadoFiscal.TryGet(contatoId, out businessObject, true);
 
@@ -480,9 +480,9 @@ namespace FiscalLibrary.ContatosDadosFiscais
         /// </summary>
         /// <param name="businessObject">Objeto de negócio (out)</param>
         /// <returns>Retorna Mensagem</returns>
-        public static OtimizaCoreSF.Mensagem TryNew(out ContatoDadoFiscal businessObject)
+        public static TalberiaCoreSF.Mensagem TryNew(out ContatoDadoFiscal businessObject)
         {
-            OtimizaCoreSF.Mensagem msg = new OtimizaCoreSF.Mensagem();
+            TalberiaCoreSF.Mensagem msg = new TalberiaCoreSF.Mensagem();
             businessObject = null;
             try
             {
@@ -490,7 +490,7 @@ namespace FiscalLibrary.ContatosDadosFiscais
             }
             catch (System.Exception e)
             {
-                OtimizaCoreSF.ExceptionHandlerBlock.CatchNewBlock(e, ref msg);
+                TalberiaCoreSF.ExceptionHandlerBlock.CatchNewBlock(e, ref msg);
             }
             return msg;
         }
@@ -500,16 +500,16 @@ namespace FiscalLibrary.ContatosDadosFiscais
         /// </summary>
         /// <param name="contatoId">Identificador</param>
         /// <returns>Retorna Mensagem</returns>
-        public static OtimizaCoreSF.Mensagem TryDelete(Guid contatoId)
+        public static TalberiaCoreSF.Mensagem TryDelete(Guid contatoId)
         {
-            OtimizaCoreSF.Mensagem msg = new OtimizaCoreSF.Mensagem();
+            TalberiaCoreSF.Mensagem msg = new TalberiaCoreSF.Mensagem();
             try
             {
                 ContatoDadoFiscal.Delete(contatoId);
             }
             catch (System.Exception e)
             {
-                OtimizaCoreSF.ExceptionHandlerBlock.CatchDeleteBlock(e, ref msg);
+                TalberiaCoreSF.ExceptionHandlerBlock.CatchDeleteBlock(e, ref msg);
             }
             return msg;
         }
@@ -519,9 +519,9 @@ namespace FiscalLibrary.ContatosDadosFiscais
         /// </summary>
         /// <param name="businessObject">Objeto de negócio</param>
         /// <returns>Retorna Mensagem.</returns>
-        public static OtimizaCoreSF.Mensagem TrySave(ref ContatoDadoFiscal businessObject)
+        public static TalberiaCoreSF.Mensagem TrySave(ref ContatoDadoFiscal businessObject)
         {
-            OtimizaCoreSF.Mensagem Msg = new OtimizaCoreSF.Mensagem();
+            TalberiaCoreSF.Mensagem Msg = new TalberiaCoreSF.Mensagem();
             try
             {
                 if (businessObject == null)
@@ -532,7 +532,7 @@ namespace FiscalLibrary.ContatosDadosFiscais
             }
             catch (System.Exception e)
             {
-                Msg = new OtimizaCoreSF.Mensagem(string.Format(OtimizaCoreSF.MensagemDefeitoSF.ArgumentoNulo, e.StackTrace));
+                Msg = new TalberiaCoreSF.Mensagem(string.Format(TalberiaCoreSF.MensagemDefeitoSF.ArgumentoNulo, e.StackTrace));
                 return Msg;
             }
             // Verifica se o objeto não é válido.
@@ -540,7 +540,7 @@ namespace FiscalLibrary.ContatosDadosFiscais
             {
                 if (!businessObject.IsValid)
                 {
-                    Msg = new OtimizaCoreSF.Mensagem(string.Format(OtimizaCoreSF.MensagemErroSF.ObjetoNaoValido, businessObject.BrokenRulesCollection.ToString()));
+                    Msg = new TalberiaCoreSF.Mensagem(string.Format(TalberiaCoreSF.MensagemErroSF.ObjetoNaoValido, businessObject.BrokenRulesCollection.ToString()));
                     return Msg;
                 }
                 businessObject.ApplyEdit();
@@ -548,7 +548,7 @@ namespace FiscalLibrary.ContatosDadosFiscais
             }
             catch (System.Exception e)
             {
-                OtimizaCoreSF.ExceptionHandlerBlock.CatchSaveBlock(e, ref Msg);
+                TalberiaCoreSF.ExceptionHandlerBlock.CatchSaveBlock(e, ref Msg);
             }
             return Msg;
         }

@@ -2337,7 +2337,7 @@ namespace FiscalLibrary.NotaFiscal
         public TalberiaCoreSF.Mensagem ValidarDadosContatoParaEmissaoNfse()
         {
             TalberiaCoreSF.Mensagem mensagemRetorno = new TalberiaCoreSF.Mensagem();
-            if (_statusRegistro != NfseStatusRegistro.Pendente)
+            if (_statusRegistro != NfseStatusRegistro.Gerado)
             {
                 return mensagemRetorno;
             }
@@ -2472,7 +2472,7 @@ namespace FiscalLibrary.NotaFiscal
                 return false;
 			}
 
-            if (_statusRegistro != NfseStatusRegistro.Pendente)
+            if (_statusRegistro != NfseStatusRegistro.Gerado)
             {
                return true;
             }

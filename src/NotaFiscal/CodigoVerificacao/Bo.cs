@@ -1,12 +1,11 @@
 using System;
 using Csla;
 using Csla.Core;
-using Csla.Security;
 using Csla.Validation;
 using Csla.Data;
 using System.Data;
 using System.Data.SqlClient;
-using OtimizaCoreSF;
+using TalberiaCoreSF;
 
 namespace FiscalLibrary.NotaFiscal.CodigoVerificacao
 {
@@ -152,10 +151,10 @@ namespace FiscalLibrary.NotaFiscal.CodigoVerificacao
             obj.FetchChildren(dr);
             obj.MarkOld();
 
-            global::OtimizaCsla.HistoryLogging.IHistoryLogging iHistoryLoggingPattern = obj as global::OtimizaCsla.HistoryLogging.IHistoryLogging;
+            global::TalberiaCsla.HistoryLogging.IHistoryLogging iHistoryLoggingPattern = obj as global::TalberiaCsla.HistoryLogging.IHistoryLogging;
             if (iHistoryLoggingPattern != null)
             {
-                ((global::OtimizaCsla.Core.INoticeable) obj).StoreFields();
+                ((global::TalberiaCsla.Core.INoticeable) obj).StoreFields();
             }
 
             return obj;
@@ -170,11 +169,11 @@ namespace FiscalLibrary.NotaFiscal.CodigoVerificacao
 
             ExecuteDelete(cn, new Criteria(_rpsNumero, _rpsSerieId));
 
-            global::OtimizaCsla.HistoryLogging.IHistoryLogging iHistoryLoggingPattern = this as global::OtimizaCsla.HistoryLogging.IHistoryLogging;
+            global::TalberiaCsla.HistoryLogging.IHistoryLogging iHistoryLoggingPattern = this as global::TalberiaCsla.HistoryLogging.IHistoryLogging;
             if (iHistoryLoggingPattern != null)
             {
-                ((global::OtimizaCsla.Core.INoticeable)this).NotifyDeleted();
-                ((global::OtimizaCsla.Core.INoticeable)this).StoreFields();
+                ((global::TalberiaCsla.Core.INoticeable)this).NotifyDeleted();
+                ((global::TalberiaCsla.Core.INoticeable)this).StoreFields();
             }
 
             MarkNew();
@@ -525,7 +524,7 @@ namespace FiscalLibrary.NotaFiscal.CodigoVerificacao
             }
             catch (Exception exc)
             {
-                OtimizaCoreSF.ExceptionHandlerBlock.CatchGetBlock(exc, ref mensagemRetorno);
+                TalberiaCoreSF.ExceptionHandlerBlock.CatchGetBlock(exc, ref mensagemRetorno);
                 return mensagemRetorno;
             }
 
@@ -570,7 +569,7 @@ namespace FiscalLibrary.NotaFiscal.CodigoVerificacao
             }
             catch (Exception exc)
             {
-                OtimizaCoreSF.ExceptionHandlerBlock.CatchNewBlock(exc, ref mensagemRetorno);
+                TalberiaCoreSF.ExceptionHandlerBlock.CatchNewBlock(exc, ref mensagemRetorno);
             }
 
 
@@ -591,7 +590,7 @@ namespace FiscalLibrary.NotaFiscal.CodigoVerificacao
             }
             catch (Exception exc)
             {
-                OtimizaCoreSF.ExceptionHandlerBlock.CatchDeleteBlock(exc, ref mensagemRetorno);
+                TalberiaCoreSF.ExceptionHandlerBlock.CatchDeleteBlock(exc, ref mensagemRetorno);
             }
 
             return mensagemRetorno;
@@ -637,7 +636,7 @@ namespace FiscalLibrary.NotaFiscal.CodigoVerificacao
             }
             catch (Exception exc)
             {
-                OtimizaCoreSF.ExceptionHandlerBlock.CatchSaveBlock(exc, ref mensagemRetorno);
+                TalberiaCoreSF.ExceptionHandlerBlock.CatchSaveBlock(exc, ref mensagemRetorno);
             }
 
 

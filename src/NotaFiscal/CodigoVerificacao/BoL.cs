@@ -42,7 +42,7 @@ namespace FiscalLibrary.NotaFiscal.CodigoVerificacao
         
         public static RpsCodigoVerificacaoViewList GetByRpsNumeroRpsSerie(int rpsNumero, Guid rpsSerieId)
         {
-            return Get(OtimizaCsla.FilterParser.Format("RpsNumero = {0} AND RpsSerieId = {1}", rpsNumero, rpsSerieId));
+            return Get(TalberiaCsla.FilterParser.Format("RpsNumero = {0} AND RpsSerieId = '{1}'", rpsNumero, rpsSerieId));
         }
 
         /// <summary>
@@ -281,9 +281,9 @@ namespace FiscalLibrary.NotaFiscal.CodigoVerificacao
         /// </summary>
         /// <param name="businessObject">Retorna a instância da Lista do objeto de negócio.</param>
         /// <returns></returns>
-        public static OtimizaCoreSF.Mensagem TryGet(string filter, out RpsCodigoVerificacaoViewList businessObject)
+        public static TalberiaCoreSF.Mensagem TryGet(string filter, out RpsCodigoVerificacaoViewList businessObject)
         {
-            OtimizaCoreSF.Mensagem mensagemRetorno = new OtimizaCoreSF.Mensagem();
+            TalberiaCoreSF.Mensagem mensagemRetorno = new TalberiaCoreSF.Mensagem();
             businessObject = null;
             try
             {
@@ -291,7 +291,7 @@ namespace FiscalLibrary.NotaFiscal.CodigoVerificacao
             }
             catch (Exception exc)
             {
-                OtimizaCoreSF.ExceptionHandlerBlock.CatchGetBlock(exc, ref mensagemRetorno);
+                TalberiaCoreSF.ExceptionHandlerBlock.CatchGetBlock(exc, ref mensagemRetorno);
             }
 
             return mensagemRetorno;
@@ -304,9 +304,9 @@ namespace FiscalLibrary.NotaFiscal.CodigoVerificacao
         /// </summary>
         /// <param name="businessObject">Retorna a instância da Lista do objeto de negócio.</param>
         /// <returns></returns>
-        public static OtimizaCoreSF.Mensagem TryGet(string filter, string sortOrder, out RpsCodigoVerificacaoViewList businessObject)
+        public static TalberiaCoreSF.Mensagem TryGet(string filter, string sortOrder, out RpsCodigoVerificacaoViewList businessObject)
         {
-            OtimizaCoreSF.Mensagem mensagemRetorno = new OtimizaCoreSF.Mensagem();
+            TalberiaCoreSF.Mensagem mensagemRetorno = new TalberiaCoreSF.Mensagem();
             businessObject = null;
             try
             {
@@ -314,7 +314,7 @@ namespace FiscalLibrary.NotaFiscal.CodigoVerificacao
             }
             catch (Exception exc)
             {
-                OtimizaCoreSF.ExceptionHandlerBlock.CatchGetBlock(exc, ref mensagemRetorno);
+                TalberiaCoreSF.ExceptionHandlerBlock.CatchGetBlock(exc, ref mensagemRetorno);
             }
 
             return mensagemRetorno;
@@ -327,9 +327,9 @@ namespace FiscalLibrary.NotaFiscal.CodigoVerificacao
         /// </summary>
         /// <param name="businessObject">Retorna a instância da Lista do objeto de negócio.</param>
         /// <returns></returns>
-        public static OtimizaCoreSF.Mensagem TryGet(string filter, string sortOrder, int rowStart, int rowEnd, out RpsCodigoVerificacaoViewList businessObject)
+        public static TalberiaCoreSF.Mensagem TryGet(string filter, string sortOrder, int rowStart, int rowEnd, out RpsCodigoVerificacaoViewList businessObject)
         {
-            OtimizaCoreSF.Mensagem mensagemRetorno = new OtimizaCoreSF.Mensagem();
+            TalberiaCoreSF.Mensagem mensagemRetorno = new TalberiaCoreSF.Mensagem();
             businessObject = null;
             try
             {
@@ -337,16 +337,16 @@ namespace FiscalLibrary.NotaFiscal.CodigoVerificacao
             }
             catch (Exception exc)
             {
-                OtimizaCoreSF.ExceptionHandlerBlock.CatchGetBlock(exc, ref mensagemRetorno);
+                TalberiaCoreSF.ExceptionHandlerBlock.CatchGetBlock(exc, ref mensagemRetorno);
             }
 
             return mensagemRetorno;
 
         }
 
-        public static OtimizaCoreSF.Mensagem TryGet(int rpsNumero, Guid rpsSerieId, out RpsCodigoVerificacaoViewList businessObject)
+        public static TalberiaCoreSF.Mensagem TryGet(int rpsNumero, Guid rpsSerieId, out RpsCodigoVerificacaoViewList businessObject)
         {
-            OtimizaCoreSF.Mensagem mensagemRetorno = new OtimizaCoreSF.Mensagem();
+            TalberiaCoreSF.Mensagem mensagemRetorno = new TalberiaCoreSF.Mensagem();
             businessObject = null;
             try
             {
@@ -354,15 +354,15 @@ namespace FiscalLibrary.NotaFiscal.CodigoVerificacao
             }
             catch (Exception exc)
             {
-                OtimizaCoreSF.ExceptionHandlerBlock.CatchGetBlock(exc, ref mensagemRetorno);
+                TalberiaCoreSF.ExceptionHandlerBlock.CatchGetBlock(exc, ref mensagemRetorno);
             }
 
             return mensagemRetorno;
         }
 
-        public static OtimizaCoreSF.Mensagem TryGetCount(string filter, out int count)
+        public static TalberiaCoreSF.Mensagem TryGetCount(string filter, out int count)
         {
-            OtimizaCoreSF.Mensagem mensagemRetorno = new OtimizaCoreSF.Mensagem();
+            TalberiaCoreSF.Mensagem mensagemRetorno = new TalberiaCoreSF.Mensagem();
             count = 0;
             try
             {
@@ -370,7 +370,7 @@ namespace FiscalLibrary.NotaFiscal.CodigoVerificacao
             }
             catch (Exception exc)
             {
-                OtimizaCoreSF.ExceptionHandlerBlock.CatchGetBlock(exc, ref mensagemRetorno);
+                TalberiaCoreSF.ExceptionHandlerBlock.CatchGetBlock(exc, ref mensagemRetorno);
             }
 
             return mensagemRetorno;

@@ -7,9 +7,9 @@ using System.Data;
 using System.Data.SqlClient;
 using System.ComponentModel;
 using CoreLibrary;
-using OtimizaCsla;
+using TalberiaCsla;
 using Mensagens;
-using OtimizaCoreSF;
+using TalberiaCoreSF;
 
 namespace FiscalLibrary.NotaFiscal.Retencoes
 {
@@ -521,7 +521,7 @@ namespace FiscalLibrary.NotaFiscal.Retencoes
             }
             catch (Exception e)
             {
-                OtimizaCoreSF.ExceptionHandlerBlock.CatchGetBlock(e, ref mensagemRetorno);
+                TalberiaCoreSF.ExceptionHandlerBlock.CatchGetBlock(e, ref mensagemRetorno);
             }
             return mensagemRetorno;
         }

@@ -8,9 +8,8 @@ using System.ComponentModel;
 using PrincipalLibrary;
 using CoreLibrary;
 using Mensagens;
-using OtimizaCoreSF;
-using OtimizaCsla;
-using PrincipalLibrary.Pagamento;
+using TalberiaCoreSF;
+using TalberiaCsla;
 
 namespace FiscalLibrary.NotaFiscal.RetencoesIRRF
 {

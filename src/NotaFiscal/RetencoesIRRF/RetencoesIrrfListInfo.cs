@@ -7,9 +7,8 @@ using System.Data.SqlClient;
 using PrincipalLibrary;
 using CoreLibrary;
 using Mensagens;
-using OtimizaCoreSF;
-using OtimizaCsla;
-using PrincipalLibrary.Pagamento;
+using TalberiaCoreSF;
+using TalberiaCsla;
 
 namespace FiscalLibrary.NotaFiscal.RetencoesIRRF
 {
@@ -166,7 +165,7 @@ namespace FiscalLibrary.NotaFiscal.RetencoesIRRF
                 lista.Find(
                     delegate(RetencoesIrrfChildInfo x)
                     {
-                        return (x.StatusRegistro != NfseStatusRegistro.AAguardarAprovacao ||
+                        return (x.StatusRegistro != NfseStatusRegistro.Gerado ||
                                 x.RpsImpresso);
                     }) == null;
         }

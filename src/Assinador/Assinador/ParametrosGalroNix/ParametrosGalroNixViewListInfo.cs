@@ -6,7 +6,6 @@ using TalberiaCsla;
 using Csla;
 using Csla.Core;
 using Csla.Data;
-using Talberia.Common.Helper;
 
 namespace FiscalLibrary.NotaFiscal.ParametrosGalroNix
 {

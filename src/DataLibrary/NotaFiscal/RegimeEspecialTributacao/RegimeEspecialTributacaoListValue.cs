@@ -100,9 +100,9 @@ namespace FiscalLibrary.NotaFiscal.RegimeEspecialTributacao
       this.RaiseListChangedEvents = true;
     }
 
-    public static OtimizaCoreSF.Mensagem TryGet(out RegimeEspecialTributacaoListValue businessObject)
+    public static TalberiaCoreSF.Mensagem TryGet(out RegimeEspecialTributacaoListValue businessObject)
     {
-      OtimizaCoreSF.Mensagem msgRetorno = new OtimizaCoreSF.Mensagem();
+      TalberiaCoreSF.Mensagem msgRetorno = new TalberiaCoreSF.Mensagem();
       businessObject = null;
       try
       {
@@ -110,14 +110,14 @@ namespace FiscalLibrary.NotaFiscal.RegimeEspecialTributacao
       }
       catch (Exception ex)
       {
-        OtimizaCoreSF.ExceptionHandlerBlock.CatchGetBlock(ex, ref msgRetorno);
+        TalberiaCoreSF.ExceptionHandlerBlock.CatchGetBlock(ex, ref msgRetorno);
       }
       return msgRetorno;
     }
 
-    public static OtimizaCoreSF.Mensagem TryGet(string initialValue, out RegimeEspecialTributacaoListValue businessObject)
+    public static TalberiaCoreSF.Mensagem TryGet(string initialValue, out RegimeEspecialTributacaoListValue businessObject)
     {
-      OtimizaCoreSF.Mensagem msgRetorno = new OtimizaCoreSF.Mensagem();
+      TalberiaCoreSF.Mensagem msgRetorno = new TalberiaCoreSF.Mensagem();
       businessObject = null;
       try
       {
@@ -125,7 +125,7 @@ namespace FiscalLibrary.NotaFiscal.RegimeEspecialTributacao
       }
       catch (Exception ex)
       {
-        OtimizaCoreSF.ExceptionHandlerBlock.CatchGetBlock(ex, ref msgRetorno);
+        TalberiaCoreSF.ExceptionHandlerBlock.CatchGetBlock(ex, ref msgRetorno);
       }
       return msgRetorno;
     }

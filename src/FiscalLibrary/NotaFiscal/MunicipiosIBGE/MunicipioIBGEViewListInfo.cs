@@ -3,9 +3,9 @@ using System.Data;
 
 using Csla;
 using Csla.Data;
-using OtimizaCsla;
+using TalberiaCsla;
 using CoreLibrary;
-using OtimizaCoreSF;
+using TalberiaCoreSF;
 
 namespace FiscalLibrary.NotaFiscal.MunicipiosIBGE
 {
@@ -97,7 +97,7 @@ namespace FiscalLibrary.NotaFiscal.MunicipiosIBGE
                 _filter = filter;
             }
 
-            private void DataPortal_Fetch()
+            protected override void DataPortal_Execute()
             {
                 using (OtmSqlConnection cn = new OtmSqlConnection(CoreDatabase.PrincipalConnections))
                 {

@@ -7,8 +7,8 @@ using Csla;
 using Csla.Data;
 using CoreLibrary;
 using Mensagens;
-using OtimizaCoreSF;
-using OtimizaCsla;
+using TalberiaCoreSF;
+using TalberiaCsla;
 
 namespace FiscalLibrary.NotaFiscal.Retencoes
 {

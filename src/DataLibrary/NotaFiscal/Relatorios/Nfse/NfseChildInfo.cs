@@ -156,7 +156,7 @@ namespace FiscalLibrary.NotaFiscal.Relatorios.Nfse
     {
       get 
       { 
-        return Otimiza.MaskedString.RenderMask(
+        return Talberia.MaskedString.RenderMask(
           _tomadorCpfCnpj,
           new string[] { "###.###.###-##", "##.###.###/####-##"});
       }

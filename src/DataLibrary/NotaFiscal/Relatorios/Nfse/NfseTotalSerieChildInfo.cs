@@ -3,7 +3,6 @@ using System.Data;
 using FiscalLibrary.NotaFiscal;
 using CoreLibrary;
 using PrincipalLibrary;
-using PrincipalLibrary.Filiais;
 
 namespace FiscalLibrary.NotaFiscal.Relatorios.Nfse
 {

@@ -1,8 +1,8 @@
 using System;
 using System.Data;
 using System.Data.SqlClient;
-using OtimizaCoreSF;
-using Otimiza;
+using TalberiaCoreSF;
+using Talberia;
 using PrincipalLibrary;
 using Csla;
 using CoreLibrary;

@@ -7,7 +7,7 @@ using Csla.Core;
 using Csla.Data;
 using CoreLibrary;
 using UtilLibrary;
-using OtimizaCoreSF;
+using TalberiaCoreSF;
 using Mensagens;
 
 namespace FiscalLibrary.NotaFiscal.Lotes
@@ -744,7 +744,7 @@ namespace FiscalLibrary.NotaFiscal.Lotes
                 switch (this.StatusRegistro)
                 {
                     case RpsLoteStatusRegistro.Aceito:
-                    case RpsLoteStatusRegistro.Recusado:
+                    case RpsLoteStatusRegistro.Rejeitado:
                     case RpsLoteStatusRegistro.Cancelado:
                         this.ProcessadoDataHora = System.DateTime.Now;
                         break;

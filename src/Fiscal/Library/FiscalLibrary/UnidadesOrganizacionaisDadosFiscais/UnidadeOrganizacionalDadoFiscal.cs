@@ -1,15 +1,15 @@
 using System;
+using System.ComponentModel;
 using Csla;
 using Csla.Data;
 using Csla.Validation;
 using System.Data.SqlClient;
 using System.Data;
 using CoreLibrary;
-using OtimizaCsla;
-using OtimizaCoreSF;
-using OtimizaCore.Util;
-using MensagensLibrary;
-using PrincipalLibrary.UnidadesOrganizacionais.PadraoNfse.PadraoNfseMunicipio;
+using TalberiaCsla;
+using TalberiaCoreSF;
+using Mensagens;
+using PrincipalLibrary.UnidadesOrganizacionais.PadraoNfse; using PadraoMunicipio = PrincipalLibrary.UnidadesOrganizacionais.PadraoNfse.PadraoNfseMunicipio.PadraoMunicipio;
 
 namespace FiscalLibrary.UnidadesOrganizacionaisDadosFiscais
 {

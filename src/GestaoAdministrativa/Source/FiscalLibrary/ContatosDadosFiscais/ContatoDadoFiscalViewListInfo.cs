@@ -2,10 +2,10 @@ using System;
 using System.Data;
 using System.Data.SqlClient;
 using Csla;
-using OtimizaCsla;
-using Otimiza;
+using TalberiaCsla;
+using Talberia;
 using CoreLibrary;
-using OtimizaCoreSF;
+using TalberiaCoreSF;
 
 namespace FiscalLibrary.ContatosDadosFiscais
 {

@@ -2,7 +2,7 @@ using System;
 using System.ComponentModel;
 using Csla;
 using Csla.Data;
-using Otimiza;
+using Talberia;
 using UtilLibrary;
 
 namespace FiscalLibrary.NotaFiscal

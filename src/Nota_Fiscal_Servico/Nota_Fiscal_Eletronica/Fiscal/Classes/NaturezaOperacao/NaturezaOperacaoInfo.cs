@@ -6,7 +6,6 @@ using TalberiaCoreSF;
 using TalberiaCsla;
 using Csla;
 using Csla.Data;
-using Talberia.Common.Helper;
 
 namespace FiscalLibrary.NotaFiscal.NaturezaOperacao
 {

@@ -3,10 +3,9 @@ using System.Collections.Generic;
 using System.Text;
 using System.ComponentModel;
 using Csla;
-using Otimiza;
-using OtimizaCsla;
-using Validations = Otimiza.Validations;
-using FiscalLibrary.Properties;
+using Talberia;
+using TalberiaCsla;
+using Validations = Talberia.Validations;
 using UtilLibrary;
 
 namespace FiscalLibrary.NotaFiscal

@@ -1,0 +1,73 @@
+using System;
+using System.Linq;
+using System.Text;
+
+namespace Talberia
+{
+  public static class MaskedString
+  {
+    /// <summary>Fills the first mask whose '#' count equals the value's length; otherwise the value unchanged.</summary>
+    public static string RenderMask(string value, params string[] masks)
+    {
+      if (string.IsNullOrEmpty(value)) return value ?? string.Empty;
+      foreach (string mask in masks)
+      {
+        if (mask.Count(c => c == '#') != value.Length) continue;
+        StringBuilder sb = new StringBuilder();
+        int i = 0;
+        foreach (char c in mask) sb.Append(c == '#' ? value[i++] : c);
+        return sb.ToString();
+      }
+      return value;
+    }
+
+    /// <summary>Keeps only the letters and digits.</summary>
+    public static string RemoveMask(string value)
+    {
+      return value == null ? string.Empty : new string(value.Where(char.IsLetterOrDigit).ToArray());
+    }
+  }
+
+  public static class Validations
+  {
+    /// <summary>True for a CNPJ (masked or not) whose two check digits are right.</summary>
+    public static bool CnpjValid(string cnpj)
+    {
+      string d = MaskedString.RemoveMask(cnpj);
+      if (d.Length != 14 || !d.All(char.IsDigit) || d.Distinct().Count() == 1) return false;
+      return Digito(d, 12) == d[12] - '0' && Digito(d, 13) == d[13] - '0';
+    }
+
+    static int Digito(string d, int n)
+    {
+      int soma = 0, peso = n - 7;
+      for (int i = 0; i < n; i++)
+      {
+        soma += (d[i] - '0') * peso;
+        peso = peso == 2 ? 9 : peso - 1;
+      }
+      int resto = soma % 11;
+      return resto < 2 ? 0 : 11 - resto;
+    }
+  }
+
+  /// <summary>Codes of the NFS-e operation natures (Fiscal_NaturezaOperacao.Codigo).</summary>
+  public static class DefinicoesNFSe
+  {
+    public enum Operacao
+    {
+      TributadaNoMunicipio = 1,
+      TributadaForaDoMunicipio = 2,
+      Isencao = 3,
+      Imune = 4,
+      TributadaPeloPrestadorESuspensaPorDecisao = 5,
+      ExigibilidadeSuspensaProcedimentoAdministrativo = 6,
+      NaoIncidencia = 7,
+      ExigibilidadeSuspensaVariasAliquotas = 8,
+      ExigibilidadeSuspensaVariasAliquotasNaoIncidencia = 9,
+      ExigibilidadeSuspensaVariasAliquotasComReducaoBaseCalculoAliquotaNormal = 10,
+      ExigibilidadeSuspensaVariasAliquotasComReducaoBaseCalculoAliquotaNormalNaoIncidencia = 11,
+      ExigibilidadeSuspensaVariasAliquotasComIsencaoAliquotaNormal = 12
+    }
+  }
+}

@@ -1,0 +1,39 @@
+using System;
+
+namespace TalberiaCoreSF
+{
+  /// <summary>The outcome of a call: a success, or a failure with its text and, if any, its exception.</summary>
+  [Serializable]
+  public class Mensagem
+  {
+    readonly string _texto;
+
+    public Mensagem() { Sucesso = true; _texto = string.Empty; }
+    public Mensagem(string texto) { Sucesso = false; _texto = texto; }
+    internal Mensagem(Exception exception) : this(exception.Message) { Exception = exception; }
+
+    public bool Sucesso { get; private set; }
+    public Exception Exception { get; private set; }
+    public override string ToString() { return _texto; }
+  }
+
+  /// <summary>Turns an exception caught by a Try* call into a failed Mensagem.</summary>
+  public static class ExceptionHandlerBlock
+  {
+    public static void CatchGetBlock(Exception ex, ref Mensagem mensagem) { mensagem = new Mensagem(ex); }
+    public static void CatchNewBlock(Exception ex, ref Mensagem mensagem) { mensagem = new Mensagem(ex); }
+    public static void CatchDeleteBlock(Exception ex, ref Mensagem mensagem) { mensagem = new Mensagem(ex); }
+    public static void CatchSaveBlock(Exception ex, ref Mensagem mensagem) { mensagem = new Mensagem(ex); }
+  }
+
+  public static class MensagemErroSF
+  {
+    public const string RegistroNaoEncontrado = "Registro não encontrado: {0}.";
+    public const string ObjetoNaoValido = "O registro não é válido:\r\n{0}";
+  }
+
+  public static class MensagemDefeitoSF
+  {
+    public const string ArgumentoNulo = "Argumento nulo. {0}";
+  }
+}
