@@ -1,3 +1,6 @@
+using System;
+using System.Data.SqlClient;
+using System.Linq;
 using FiscalLibrary.NotaFiscal.MunicipiosIBGE;
 using Xunit;
 
@@ -29,6 +32,71 @@ namespace FiscalLibrary.Tests
       MunicipioIBGE porNome;
       Assert.True(MunicipioIBGE.TryGet("RS", "Santa Bárbara d'Oeste", out porNome).Sucesso);
       Assert.Equal(codigo, porNome.Codigo);
+    }
+
+    [Fact]
+    public void TryGet_MunicipioInexistente_DizNaoEncontrado()
+    {
+      MunicipioIBGE m;
+      TalberiaCoreSF.Mensagem mensagem = MunicipioIBGE.TryGet(1, out m);
+      Assert.False(mensagem.Sucesso);
+      Assert.Equal("Registro não encontrado: MunicipioIBGE.", mensagem.ToString());
+    }
+
+    [Fact]
+    public void CodigoRepetido_RecusadoPeloBanco()
+    {
+      int codigo = Criar("SC", "Original");
+      MunicipioIBGE repetido = MunicipioIBGE.New(codigo);
+      repetido.Uf = "SC";
+      repetido.Municipio = "Repetido";
+      SqlException ex = Assert.Throws<SqlException>(() => repetido.Save());
+      Assert.Equal(2627, ex.Number);
+    }
+
+    [Fact]
+    public void ListasPorUf_ListValueEPesquisa()
+    {
+      string uf = "T" + (char)('A' + Novo() % 26);
+      Criar(uf, "Cidade B");
+      Criar(uf, "Cidade A");
+      Criar(uf, "Vila C");
+
+      MunicipioIBGEListValue lista = MunicipioIBGEListValue.Get("Selecione", uf);
+      Assert.Equal(new[] { "Selecione", "Cidade A", "Cidade B", "Vila C" }, lista.Select(i => i.Value).ToArray());
+
+      Assert.Equal(new[] { "Cidade A", "Cidade B", "Vila C" }, MunicipioIBGEViewListInfo.GetByUf(uf).Select(i => i.Municipio).ToArray());
+      Assert.Equal(new[] { "Cidade A", "Cidade B" }, MunicipioIBGEViewListInfo.GetPesquisaMunicipioByUf(uf, "Cidade").Select(i => i.Municipio).ToArray());
+    }
+
+    [Fact]
+    public void PaginaOrdenada_ComTotalEContagemDoFiltro()
+    {
+      string uf = "P" + (char)('A' + Novo() % 26);
+      for (int i = 1; i <= 5; i++) Criar(uf, "Municipio " + i);
+      MunicipioIBGEPesquisa pesquisa = MunicipioIBGEPesquisa.New();
+      pesquisa.Uf = uf;
+      string filtro = pesquisa.GetFilter();
+
+      MunicipioIBGEViewListInfo pagina = MunicipioIBGEViewListInfo.Get(filtro, "Municipio DESC", 2, 3);
+      Assert.Equal(new[] { "Municipio 4", "Municipio 3" }, pagina.Select(i => i.Municipio).ToArray());
+      Assert.Equal(5, pagina.TotalRowCount);
+
+      MunicipioIBGEViewListInfo primeira = MunicipioIBGEViewListInfo.Get(filtro, "Municipio ASC", 1, 2);
+      Assert.Equal(new[] { "Municipio 1", "Municipio 2" }, primeira.Select(i => i.Municipio).ToArray());
+
+      Assert.Equal(5, MunicipioIBGEViewListInfo.GetCount(filtro));
+      int count;
+      Assert.True(MunicipioIBGEViewListInfo.TryGetCount(filtro + " AND Municipio LIKE '%5'", out count).Sucesso);
+      Assert.Equal(1, count);
+    }
+
+    [Fact]
+    public void Clear_EsvaziaATabela()
+    {
+      Criar("MG", "Qualquer");
+      Assert.True(MunicipioIBGE.TryClear().Sucesso);
+      Assert.Equal(0, MunicipioIBGEViewListInfo.GetCount());
     }
   }
 }

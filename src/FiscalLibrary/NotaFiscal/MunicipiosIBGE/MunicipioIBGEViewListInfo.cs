@@ -46,7 +46,7 @@ namespace FiscalLibrary.NotaFiscal.MunicipiosIBGE
 
         public static MunicipioIBGEViewListInfo Get(string filter, string sortOrder, int rowStart, int rowEnd)
         {
-            return DataPortal.Fetch<MunicipioIBGEViewListInfo>(new FilterCriteria(filter, sortOrder, rowStart, rowEnd, false));
+            return DataPortal.Fetch<MunicipioIBGEViewListInfo>(new FilterCriteria(filter, sortOrder, rowStart, rowEnd, true));
         }
 
         public SortedBindingList<MunicipioIBGEViewChildInfo> GetSortedList()
