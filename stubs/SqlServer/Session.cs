@@ -296,13 +296,15 @@ namespace SqlServerStandIn
       using (call)
       using (MySqlDataReader dr = call.ExecuteReader())
       {
+        bool any = false;
         do
         {
           if (dr.FieldCount == 0) continue;
           int rows = WriteResult(w, dr);
           Done(w, TokenDoneInProc, DoneMore | DoneCount, CmdSelect, rows);
+          any = true;
         } while (dr.NextResult());
-        if (dr.RecordsAffected > 0) Done(w, TokenDoneInProc, DoneMore | DoneCount, CmdOther, dr.RecordsAffected);
+        if (dr.RecordsAffected > 0 || (!any && dr.RecordsAffected == 0)) Done(w, TokenDoneInProc, DoneMore | DoneCount, CmdOther, dr.RecordsAffected);
       }
 
       w.Byte(TokenReturnStatus); w.Int(0);

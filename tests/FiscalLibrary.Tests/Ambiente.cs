@@ -40,6 +40,24 @@ namespace FiscalLibrary.Tests
       }
     }
 
+    /// <summary>An organisational unit of PrincipalLibrary's registry.</summary>
+    protected static Guid CriarUnidade(string cnpj, string municipio = "Porto Alegre", string uf = "RS")
+    {
+      Guid id = Guid.NewGuid();
+      Sql("INSERT INTO Principal_UnidadesOrganizacionais (Id, NomeFantasia, NomeRazaoSocial, CpfCnpj, Logradouro, Numero, Bairro, Municipio, Uf, Cep, Email, Telefone1DDD, Telefone1) " +
+          "VALUES ('{0}', 'Unidade {1}', 'Unidade {1} Ltda', '{1}', 'Rua A', '10', 'Centro', '{2}', '{3}', '90000-000', 'nfse@unidade.com', '51', '33334444')", id, cnpj, municipio, uf);
+      return id;
+    }
+
+    /// <summary>A contact of PrincipalLibrary's registry.</summary>
+    protected static Guid CriarContato(string cpfCnpj, string nome, string inscricaoMunicipal = "", string municipio = "Porto Alegre", string cep = "90010-000")
+    {
+      Guid id = Guid.NewGuid();
+      Sql("INSERT INTO Principal_Contatos (Id, CPF_CNPJ, Nome_RazaoSocial, InscricaoMunicipal, CEP, Logradouro, Numero, Bairro, Municipio, UF, Telefone1DDD, Telefone1, Email, EmailCobranca) " +
+          "VALUES ('{0}', '{1}', '{2}', '{3}', '{4}', 'Av. Brasil', '100', 'Centro', '{5}', 'RS', '51', '32221111', '', 'cobranca@cliente.com;outro@cliente.com')", id, cpfCnpj, nome, inscricaoMunicipal, cep, municipio);
+      return id;
+    }
+
     static int _codigo = 9000000 + (int)(DateTime.Now.Ticks % 90000) * 10;
     /// <summary>A number not used before in this run.</summary>
     protected static int Novo() { return Interlocked.Increment(ref _codigo); }

@@ -327,7 +327,7 @@ namespace FiscalLibrary.ContatosDadosFiscais
         /// </summary>
         protected override void DataPortal_DeleteSelf()
         {
-            base.DataPortal_Delete(new Criteria(this._contatoId));
+            this.DataPortal_Delete(new DeleteCriteria(this._contatoId));
         }
 
         /// <summary>
