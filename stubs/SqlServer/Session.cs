@@ -129,7 +129,6 @@ namespace SqlServerStandIn
       {
         _db = new MySqlConnection(_mariadb);
         _db.Open();
-        using (MySqlCommand cm = new MySqlCommand("SET SESSION sql_mode = CONCAT(@@sql_mode, ',NO_BACKSLASH_ESCAPES')", _db)) cm.ExecuteNonQuery();
       }
       catch (Exception ex)
       {
@@ -195,9 +194,11 @@ namespace SqlServerStandIn
     static readonly Regex NoLock = new Regex(@"\s*WITH\s*\(\s*NOLOCK\s*\)", RegexOptions.IgnoreCase);
     static readonly Regex RowStar = new Regex(@"(\bAS\s+Row\s*,\s*)\*(\s+FROM\s+)([\w.]+)", RegexOptions.IgnoreCase);
 
-    /// <summary>The T-SQL that FiscalLibrary sends, in MariaDB's dialect: TOP n, WITH (NOLOCK), ", *" after ROW_NUMBER.</summary>
+    /// <summary>The T-SQL that FiscalLibrary sends, in MariaDB's dialect: TOP n, WITH (NOLOCK), ", *" after ROW_NUMBER;
+    /// and a backslash, which is no escape in T-SQL.</summary>
     public static string Rewrite(string sql)
     {
+      sql = sql.Replace("\\", "\\\\");
       sql = NoLock.Replace(sql, string.Empty);
       sql = RowStar.Replace(sql, m => m.Groups[1].Value + m.Groups[3].Value + ".*" + m.Groups[2].Value + m.Groups[3].Value);
       Match top;

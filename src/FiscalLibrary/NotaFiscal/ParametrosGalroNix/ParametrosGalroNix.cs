@@ -836,7 +836,7 @@ namespace FiscalLibrary.NotaFiscal.ParametrosGalroNix
         /// <returns>Mensagem informando o sucesso ou fracasso da consulta.</returns>
         public static Mensagem TryGet(Guid id, out ParametrosGalroNix businessObject)
         {
-            Mensagem mensagem = null;
+            Mensagem mensagem = new Mensagem();
             businessObject = null;
 
             try
@@ -891,7 +891,7 @@ namespace FiscalLibrary.NotaFiscal.ParametrosGalroNix
         public static Mensagem TryNew(out ParametrosGalroNix businessObject)
         {
             businessObject = null;
-            Mensagem mensagem = null;
+            Mensagem mensagem = new Mensagem();
             try
             {
                 businessObject = New();
@@ -915,7 +915,7 @@ namespace FiscalLibrary.NotaFiscal.ParametrosGalroNix
         /// <returns>Mensagem informando o sucesso ou fracasso da consulta.</returns>
         public static Mensagem TryDelete(Guid id)
         {
-            Mensagem mensagem = null;
+            Mensagem mensagem = new Mensagem();
             try
             {
                 Delete(id);
