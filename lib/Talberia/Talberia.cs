@@ -6,16 +6,20 @@ namespace Talberia
 {
   public static class MaskedString
   {
-    /// <summary>Fills the first mask whose '#' count equals the value's length; otherwise the value unchanged.</summary>
+    /// <summary>
+    /// Fills the first mask whose '#' count equals the number of the value's letters and digits (a value
+    /// already masked is masked again); otherwise the value unchanged.
+    /// </summary>
     public static string RenderMask(string value, params string[] masks)
     {
       if (string.IsNullOrEmpty(value)) return value ?? string.Empty;
+      string raw = RemoveMask(value);
       foreach (string mask in masks)
       {
-        if (mask.Count(c => c == '#') != value.Length) continue;
+        if (mask.Count(c => c == '#') != raw.Length) continue;
         StringBuilder sb = new StringBuilder();
         int i = 0;
-        foreach (char c in mask) sb.Append(c == '#' ? value[i++] : c);
+        foreach (char c in mask) sb.Append(c == '#' ? raw[i++] : c);
         return sb.ToString();
       }
       return value;

@@ -58,6 +58,19 @@ namespace FiscalLibrary.Tests
       return id;
     }
 
+    /// <summary>A valid CNPJ not used before in this run.</summary>
+    protected static string NovoCnpj()
+    {
+      string d = (Novo() % 100000000).ToString("D8") + "0001";
+      for (int n = 12; n <= 13; n++)
+      {
+        int soma = 0;
+        for (int i = 0; i < n; i++) soma += (d[i] - '0') * (i < n - 8 ? n - 7 - i : n + 1 - i);
+        d += soma % 11 < 2 ? 0 : 11 - soma % 11;
+      }
+      return string.Format("{0}.{1}.{2}/{3}-{4}", d.Substring(0, 2), d.Substring(2, 3), d.Substring(5, 3), d.Substring(8, 4), d.Substring(12));
+    }
+
     static int _codigo = 9000000 + (int)(DateTime.Now.Ticks % 90000) * 10;
     /// <summary>A number not used before in this run.</summary>
     protected static int Novo() { return Interlocked.Increment(ref _codigo); }

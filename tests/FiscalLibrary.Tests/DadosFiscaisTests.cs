@@ -24,7 +24,8 @@ namespace FiscalLibrary.Tests
     [Fact]
     public void Unidade_SalvaAlteraObtemEExclui()
     {
-      Guid unidade = CriarUnidade("11.222.333/0001-81");
+      string cnpj = NovoCnpj();
+      Guid unidade = CriarUnidade(cnpj);
       UnidadeOrganizacionalDadoFiscal d = NovoDadoFiscal(unidade, 4307708);
       Assert.True(UnidadeOrganizacionalDadoFiscal.TrySave(ref d).Sucesso);
 
@@ -41,7 +42,7 @@ namespace FiscalLibrary.Tests
       Assert.False(d.EmpresaPodeEmitirRPS);
 
       UnidadeOrganizacionalDadoFiscalViewListInfo lista;
-      Assert.True(UnidadeOrganizacionalDadoFiscalViewListInfo.TryGetByCpfCnpj("11.222.333/0001-81", out lista).Sucesso);
+      Assert.True(UnidadeOrganizacionalDadoFiscalViewListInfo.TryGetByCpfCnpj(cnpj, out lista).Sucesso);
       Assert.Equal(3557105, lista.Single().MunicipioCodigoIBGE);
       Assert.True(lista[0].TomadorDoMunicipioRetemISS);
 

@@ -3376,6 +3376,7 @@ namespace FiscalLibrary.NotaFiscal
 				{
 						mensagemRetorno = new TalberiaCoreSF.Mensagem(string.Format(TalberiaCoreSF.MensagemErroSF.ObjetoNaoValido, 
 						                                                           businessObject.BrokenRulesCollection.ToString()));
+						return mensagemRetorno;
 				}
 
 				businessObject.ApplyEdit();

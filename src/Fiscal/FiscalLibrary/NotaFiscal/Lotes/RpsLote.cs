@@ -688,7 +688,7 @@ namespace FiscalLibrary.NotaFiscal.Lotes
 
             try
             {
-                if (!businessObject.IsValid) { mensagem = new Mensagem(string.Format(MensagemErroSF.ObjetoNaoValido, businessObject.BrokenRulesCollection.ToString())); }
+                if (!businessObject.IsValid) { mensagem = new Mensagem(string.Format(MensagemErroSF.ObjetoNaoValido, businessObject.BrokenRulesCollection.ToString())); return mensagem; }
 
                 businessObject.ApplyEdit();
                 businessObject = businessObject.Save();

@@ -40,7 +40,7 @@ namespace FiscalLibrary.NotaFiscal
 
 		public static NfseViewListInfo Get(string filter, string sortOrder, int rowStart, int rowEnd, bool verTodosLancamentos)
 		{
-			return DataPortal.Fetch<NfseViewListInfo>(new FilterCriteria(filter, sortOrder, rowStart, rowEnd, false, verTodosLancamentos));
+			return DataPortal.Fetch<NfseViewListInfo>(new FilterCriteria(filter, sortOrder, rowStart, rowEnd, true, verTodosLancamentos));
 		}
 
 		public SortedBindingList<NfseViewChildInfo> GetSortedList()
