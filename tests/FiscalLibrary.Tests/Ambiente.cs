@@ -71,6 +71,19 @@ namespace FiscalLibrary.Tests
       return string.Format("{0}.{1}.{2}/{3}-{4}", d.Substring(0, 2), d.Substring(2, 3), d.Substring(5, 3), d.Substring(8, 4), d.Substring(12));
     }
 
+    /// <summary>A valid CPF not used before in this run.</summary>
+    protected static string NovoCpf()
+    {
+      string d = (Novo() % 1000000000).ToString("D9");
+      for (int n = 9; n <= 10; n++)
+      {
+        int soma = 0;
+        for (int i = 0; i < n; i++) soma += (d[i] - '0') * (n + 1 - i);
+        d += soma % 11 < 2 ? 0 : 11 - soma % 11;
+      }
+      return string.Format("{0}.{1}.{2}-{3}", d.Substring(0, 3), d.Substring(3, 3), d.Substring(6, 3), d.Substring(9));
+    }
+
     static int _codigo = 9000000 + (int)(DateTime.Now.Ticks % 90000) * 10;
     /// <summary>A number not used before in this run.</summary>
     protected static int Novo() { return Interlocked.Increment(ref _codigo); }

@@ -100,7 +100,8 @@ namespace FiscalLibrary.Tests
     [Fact]
     public void Contato_PessoaFisicaNaoRetemEFaltaCpfRecusa()
     {
-      Guid contato = CriarContato("123.456.789-09", "Fulano");
+      string cpf = NovoCpf();
+      Guid contato = CriarContato(cpf, "Fulano");
       ContatoDadoFiscal c = ContatoDadoFiscal.New();
       c.ContatoId = contato;
       c.RetemIR = c.RetemPCC = c.RetemISS = true;
@@ -109,12 +110,12 @@ namespace FiscalLibrary.Tests
       Assert.False(m.Sucesso);
       Assert.Equal("INFORMAR O CPFCNPJ NOS DADOS FISCAIS", m.Exception.Message);
 
-      c.CPF_CNPJ = "123.456.789-09";
+      c.CPF_CNPJ = cpf;
       Assert.True(ContatoDadoFiscal.TrySave(ref c).Sucesso);
       c = ContatoDadoFiscal.Get(contato);
       Assert.False(c.RetemIR || c.RetemPCC || c.RetemISS);
 
-      c.CPF_CNPJ = "123.456.789-09";
+      c.CPF_CNPJ = cpf;
       c.InscricaoMunicipal = "12345";
       c.RetemISS = true;
       Assert.True(ContatoDadoFiscal.TrySave(ref c).Sucesso);

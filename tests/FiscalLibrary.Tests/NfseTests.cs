@@ -255,16 +255,17 @@ namespace FiscalLibrary.Tests
     {
       string cnpj0 = NovoCnpj();
       Guid unidade = CriarEmissor(cnpj0);
-      Guid contato = CriarTomador("123.456.789-09", "Fulano");
+      string cpf = NovoCpf();
+      Guid contato = CriarTomador(cpf, "Fulano");
       string serie = "R" + (Novo() % 1000);
-      Nfse n = NovaNfse(unidade, cnpj0, contato, "12345678909", 200m, serie);
+      Nfse n = NovaNfse(unidade, cnpj0, contato, cpf, 200m, serie);
       n.ValorIr = 3m;
       Assert.True(Nfse.TrySave(ref n).Sucesso);
-      Nfse m = NovaNfse(unidade, cnpj0, contato, "12345678909", 300m, serie);
+      Nfse m = NovaNfse(unidade, cnpj0, contato, cpf, 300m, serie);
       Assert.True(Nfse.TrySave(ref m).Sucesso);
 
       NfseListInfo relatorio = NfseListInfo.Get(string.Format("RpsSerie = '{0}'", serie), "RpsNumero");
-      Assert.Equal("123.456.789-09", relatorio[0].TomadorCpfCnpjFormatado);
+      Assert.Equal(cpf, relatorio[0].TomadorCpfCnpjFormatado);
       Assert.Equal(relatorio[0].ValorServicos - relatorio[0].ValorLiquidoNfse, relatorio[0].RetencoesTotal);
       relatorio[0].AtualizarMovimentacao("10/12/2026", 197m);
       Assert.Equal(197m, relatorio[0].ValorRecebido);

@@ -41,9 +41,9 @@ namespace FiscalLibrary.Tests
       return unidade;
     }
 
-    protected static Guid CriarTomador(string cpfCnpj, string nome, Action<ContatoDadoFiscal> ajustar = null, string inscricaoMunicipal = "", string cep = "90010-000")
+    protected static Guid CriarTomador(string cpfCnpj, string nome, Action<ContatoDadoFiscal> ajustar = null, string inscricaoMunicipal = "", string cep = "90010-000", string municipio = "Porto Alegre")
     {
-      Guid contato = CriarContato(cpfCnpj, nome, inscricaoMunicipal, "Porto Alegre", cep);
+      Guid contato = CriarContato(cpfCnpj, nome, inscricaoMunicipal, municipio, cep);
       ContatoDadoFiscal c = ContatoDadoFiscal.New();
       c.ContatoId = contato;
       c.CPF_CNPJ = cpfCnpj;

@@ -1496,7 +1496,7 @@ namespace FiscalLibrary.NotaFiscal
         {
             get
             {
-                switch (_tomadorCpfCnpj.Length)
+                switch (MaskedString.RemoveMask(_tomadorCpfCnpj).Length)
                 {
                     case 11:
                         return TipoCadastroEnum.CPF;
