@@ -92,6 +92,8 @@ namespace FiscalLibrary.Tests
       Assert.Equal("ABC-123", lista.Single().CodigoVerificacao);
       Assert.Equal(15, RpsCodigoVerificacaoViewList.GetRpsNumero(string.Format("RpsSerieId = '{0}'", serie)));
       Assert.Equal(1, RpsCodigoVerificacaoViewList.GetCount(string.Format("RpsSerieId = '{0}'", serie)));
+      Assert.Equal("ABC-123", lista.FindBy(15).CodigoVerificacao);
+      Assert.Throws<ArgumentException>(() => lista.FindBy(16));
 
       Assert.True(RpsCodigoVerificacao.TryDelete(15, serie).Sucesso);
       Assert.False(RpsCodigoVerificacao.Get(15, serie).HasData);

@@ -3,6 +3,7 @@ using System.IO;
 using System.Linq;
 using FiscalLibrary.NotaFiscal;
 using FiscalLibrary.NotaFiscal.Relatorios.Nfse;
+using NaturezaOperacao = FiscalLibrary.NotaFiscal.NaturezaOperacao;
 using TalberiaCoreSF;
 using Xunit;
 
@@ -276,6 +277,21 @@ namespace FiscalLibrary.Tests
       Assert.Equal(500m, total.ValorServicosTotal);
       Assert.Equal(3m, total.ValorIrTotal);
       Assert.Equal(2, total.NumeroRegistrosTotal);
+    }
+
+    [Fact]
+    public void Naturezas_ParaANfseConformeOPadraoEOSimples()
+    {
+      string cnpj0 = NovoCnpj();
+      Nfse n;
+      Assert.True(Nfse.TryNew(out n, CriarEmissor(cnpj0)).Sucesso);
+      Assert.True(NaturezaOperacao.NaturezaOperacaoListValue.Get(n).All(x => x.Key < 51));
+
+      n.PrestadorMunicipio = "Esteio";
+      Assert.Equal(new[] { 51, 52, 61, 62, 63, 64, 71 }, NaturezaOperacao.NaturezaOperacaoListValue.Get(n).Select(x => x.Key).ToArray());
+      n.OptanteSimplesNacional = true;
+      Assert.Equal(new[] { 51, 52, 58, 61, 62, 63, 64, 68, 71, 78 }, NaturezaOperacao.NaturezaOperacaoListValue.Get(n).Select(x => x.Key).ToArray());
+      Assert.Equal("Tributado em Esteio", NaturezaOperacao.NaturezaOperacaoListValue.Get(n).Value(51));
     }
 
     [Fact]
