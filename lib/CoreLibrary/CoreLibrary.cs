@@ -7,20 +7,12 @@ namespace CoreLibrary
   /// <summary>The connection strings of the product's databases.</summary>
   public static class CoreDatabase
   {
-    /// <summary>
-    /// The main database, read from the environment variable FISCAL_PRINCIPAL_CONNECTION or, when it is
-    /// not set, from the file named by FISCAL_PRINCIPAL_CONNECTION_FILE.
-    /// </summary>
+    /// <summary>The main database: the setting FISCAL_PRINCIPAL_CONNECTION of the environment.</summary>
     public static string PrincipalConnections
     {
       get
       {
         string value = Environment.GetEnvironmentVariable("FISCAL_PRINCIPAL_CONNECTION");
-        if (string.IsNullOrEmpty(value))
-        {
-          string file = Environment.GetEnvironmentVariable("FISCAL_PRINCIPAL_CONNECTION_FILE");
-          if (!string.IsNullOrEmpty(file) && System.IO.File.Exists(file)) value = System.IO.File.ReadAllText(file).Trim();
-        }
         if (string.IsNullOrEmpty(value))
           throw new InvalidOperationException("Conexão principal não configurada (FISCAL_PRINCIPAL_CONNECTION)");
         return value;

@@ -20,26 +20,26 @@ namespace Csla
   /// <summary>Runs the data access methods of the business classes in this process.</summary>
   public static class DataPortal
   {
-    public static T Create<T>() { return (T)Run(typeof(T), "DataPortal_Create", null, true); }
-    public static T Create<T>(object criteria) { return (T)Run(typeof(T), "DataPortal_Create", criteria, true); }
-    public static T Fetch<T>(object criteria) { return (T)Run(typeof(T), "DataPortal_Fetch", criteria, true); }
+    public static T Create<T>() { return (T)Run(typeof(T), "DataPortal_Create", null); }
+    public static T Create<T>(object criteria) { return (T)Run(typeof(T), "DataPortal_Create", criteria); }
+    public static T Fetch<T>(object criteria) { return (T)Run(typeof(T), "DataPortal_Fetch", criteria); }
 
     public static void Delete(object criteria)
     {
       Type type = criteria.GetType().DeclaringType;
-      Run(type, "DataPortal_Delete", criteria, true);
+      Run(type, "DataPortal_Delete", criteria);
     }
 
     public static T Execute<T>(T command) where T : CommandBase
     {
-      Call(command, "DataPortal_Execute", null, true);
+      Call(command, "DataPortal_Execute", null);
       return command;
     }
 
-    static object Run(Type type, string method, object criteria, bool withCriteria)
+    static object Run(Type type, string method, object criteria)
     {
       object obj = Activator.CreateInstance(type, true);
-      Call(obj, method, criteria, withCriteria);
+      Call(obj, method, criteria);
       Core.BusinessBase bo = obj as Core.BusinessBase;
       if (bo != null)
       {
@@ -49,7 +49,8 @@ namespace Csla
       return obj;
     }
 
-    internal static void Call(object obj, string name, object criteria, bool withCriteria)
+    /// <summary>Calls the object's own method of that name whose parameter takes the criteria (none for null).</summary>
+    internal static void Call(object obj, string name, object criteria)
     {
       MethodInfo found = FindMethod(obj.GetType(), name, criteria);
       if (found == null)
@@ -88,14 +89,14 @@ namespace Csla
     {
       if (IsDeleted)
       {
-        if (!IsNew) DataPortal.Call(this, "DataPortal_DeleteSelf", null, false);
+        if (!IsNew) DataPortal.Call(this, "DataPortal_DeleteSelf", null);
         MarkNew();
       }
       else
       {
         if (!IsValid) throw new ValidationException(string.Format("Objeto não é válido: {0}", BrokenRulesCollection));
-        if (IsNew) DataPortal.Call(this, "DataPortal_Insert", null, false);
-        else if (IsDirty) DataPortal.Call(this, "DataPortal_Update", null, false);
+        if (IsNew) DataPortal.Call(this, "DataPortal_Insert", null);
+        else if (IsDirty) DataPortal.Call(this, "DataPortal_Update", null);
         MarkOld();
       }
       return (T)this;
@@ -122,7 +123,6 @@ namespace Csla
       return HasData;
     }
 
-    public override string ToString() { object id = GetIdValue(); return id == null ? base.ToString() : id.ToString(); }
   }
 
   [Serializable]
@@ -139,7 +139,6 @@ namespace Csla
       public NameValuePair(K key, V value) { Key = key; Value = value; }
       public K Key { get; private set; }
       public V Value { get; private set; }
-      public override string ToString() { return Convert.ToString(Value); }
     }
 
     protected NameValueListBase() { }
@@ -340,6 +339,5 @@ namespace Csla.Core
       return HasData;
     }
 
-    public override string ToString() { object id = GetIdValue(); return id == null ? base.ToString() : id.ToString(); }
   }
 }

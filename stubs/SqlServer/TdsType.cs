@@ -72,7 +72,6 @@ namespace SqlServerStandIn
       }
       int len;
       if (UShortLength) { len = r.UShort(); if (len == 0xFFFF) return null; }
-      else if (Type == DateN) { len = r.Byte(); if (len == 0) return null; }
       else { len = r.Byte(); if (len == 0) return null; }
       byte[] b = r.Bytes(len);
       switch (Type)
