@@ -58,7 +58,7 @@ namespace PrincipalLibrary.Contatos
 
     static string Digitos(string valor)
     {
-      return new string((valor ?? string.Empty).Trim().ToCharArray()).Replace(".", "").Replace("-", "").Replace("/", "");
+      return (valor ?? string.Empty).Trim().Replace(".", "").Replace("-", "").Replace("/", "");
     }
 
     [Serializable()]

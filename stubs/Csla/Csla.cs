@@ -259,7 +259,7 @@ namespace Csla.Core
   [Serializable]
   public abstract class ReadOnlyBindingList<C> : BindingList<C>
   {
-    protected ReadOnlyBindingList() { RaiseListChangedEvents = true; IsReadOnly = true; }
+    protected ReadOnlyBindingList() { IsReadOnly = true; }
 
     public bool IsReadOnly { get; protected set; }
 

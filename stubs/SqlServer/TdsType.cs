@@ -8,7 +8,7 @@ namespace SqlServerStandIn
   class TdsType
   {
     public const byte Guid = 0x24, IntN = 0x26, BitN = 0x68, DecimalN = 0x6A, NumericN = 0x6C, FloatN = 0x6D,
-      MoneyN = 0x6E, DateTimeN = 0x6F, DateN = 0x28, DateTime2N = 0x2A, BigVarBinary = 0xA5, BigVarChar = 0xA7,
+      DateTimeN = 0x6F, BigVarBinary = 0xA5, BigVarChar = 0xA7,
       BigBinary = 0xAD, BigChar = 0xAF, NVarChar = 0xE7, NChar = 0xEF;
 
     // SQL_Latin1_General_CP1_CI_AS
@@ -29,12 +29,10 @@ namespace SqlServerStandIn
       TdsType t = new TdsType { Type = r.Byte() };
       switch (t.Type)
       {
-        case Guid: case IntN: case BitN: case FloatN: case MoneyN: case DateTimeN:
+        case Guid: case IntN: case BitN: case FloatN: case DateTimeN:
           t.Length = r.Byte(); break;
         case DecimalN: case NumericN:
           t.Length = r.Byte(); t.Precision = r.Byte(); t.Scale = r.Byte(); break;
-        case DateN: break;
-        case DateTime2N: t.Scale = r.Byte(); break;
         case BigVarBinary: case BigBinary:
           t.Length = r.UShort(); break;
         case BigVarChar: case BigChar: case NVarChar: case NChar:
@@ -51,8 +49,6 @@ namespace SqlServerStandIn
       switch (Type)
       {
         case DecimalN: case NumericN: w.Byte((byte)Length); w.Byte(Precision); w.Byte(Scale); break;
-        case DateN: break;
-        case DateTime2N: w.Byte(Scale); break;
         case BigVarBinary: case BigBinary: w.UShort((ushort)Length); break;
         case BigVarChar: case BigChar: case NVarChar: case NChar: w.UShort((ushort)Length); w.Raw(Collation); break;
         default: w.Byte((byte)Length); break;
@@ -80,9 +76,6 @@ namespace SqlServerStandIn
         case IntN: return len == 1 ? b[0] : len == 2 ? BitConverter.ToInt16(b) : len == 4 ? BitConverter.ToInt32(b) : (object)BitConverter.ToInt64(b);
         case BitN: return b[0] != 0;
         case FloatN: return len == 4 ? BitConverter.ToSingle(b) : BitConverter.ToDouble(b);
-        case MoneyN:
-          long money = len == 4 ? BitConverter.ToInt32(b) : ((long)BitConverter.ToInt32(b, 0) << 32) | BitConverter.ToUInt32(b, 4);
-          return money / 10000m;
         case DecimalN: case NumericN:
           BigInteger mag = new BigInteger(b.AsSpan(1), isUnsigned: true);
           decimal d = (decimal)mag / Pow10(Scale);
@@ -90,12 +83,6 @@ namespace SqlServerStandIn
         case DateTimeN:
           if (len == 4) return Epoch.AddDays(BitConverter.ToUInt16(b)).AddMinutes(BitConverter.ToUInt16(b, 2));
           return Epoch.AddDays(BitConverter.ToInt32(b)).AddMilliseconds(BitConverter.ToUInt32(b, 4) * 10 / 3.0);
-        case DateN: return DateTime.MinValue.AddDays(b[0] | b[1] << 8 | b[2] << 16);
-        case DateTime2N:
-          long ticks = 0;
-          for (int i = len - 4; i >= 0; i--) ticks = ticks << 8 | b[i];
-          int days = b[len - 3] | b[len - 2] << 8 | b[len - 1] << 16;
-          return DateTime.MinValue.AddDays(days).AddTicks(ticks * (long)Math.Pow(10, 7 - Scale));
         default: return Decode(b);
       }
     }

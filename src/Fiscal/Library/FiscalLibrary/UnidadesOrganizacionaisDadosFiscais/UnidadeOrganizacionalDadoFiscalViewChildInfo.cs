@@ -17,7 +17,6 @@ namespace FiscalLibrary.UnidadesOrganizacionaisDadosFiscais
         #region Business Properties
 
         private Guid _principal_UnidadeOrganizacionalId = Guid.Empty;
-        private string _cpfCnpj = string.Empty;
         private int _municipioCodigoIBGE;
         private bool _tomadorOutroMunicipioRetemISS;
         private bool _tomadorDoMunicipioRetemISS;
@@ -27,11 +26,6 @@ namespace FiscalLibrary.UnidadesOrganizacionaisDadosFiscais
         public Guid Principal_UnidadeOrganizacionalId
         {
             get { return _principal_UnidadeOrganizacionalId; }
-        }
-
-        public string CpfCnpj
-        {
-            get { return _cpfCnpj; }
         }
 
         public int MunicipioCodigoIBGE
@@ -82,7 +76,6 @@ namespace FiscalLibrary.UnidadesOrganizacionaisDadosFiscais
             try
             {
                 _principal_UnidadeOrganizacionalId = dr.GetGuid("Principal_UnidadeOrganizacionalId");
-                _cpfCnpj = dr.GetString("CpfCnpj");
                 _municipioCodigoIBGE = dr.GetInt32("MunicipioCodigoIBGE");
                 _tomadorOutroMunicipioRetemISS = dr.GetBoolean("TomadorOutroMunicipioRetemISS");
                 _tomadorDoMunicipioRetemISS = dr.GetBoolean("TomadorDoMunicipioRetemISS");
