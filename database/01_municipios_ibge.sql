@@ -35,6 +35,11 @@ BEGIN
   DELETE FROM Fiscal_MunicipiosIBGE;
 END //
 
+CREATE PROCEDURE Fiscal_MunicipioIBGE_Delete(IN p_Codigo INT)
+BEGIN
+  DELETE FROM Fiscal_MunicipiosIBGE WHERE Codigo = p_Codigo;
+END //
+
 CREATE PROCEDURE Fiscal_MunicipioIBGE_GetList(IN p_Uf VARCHAR(2))
 BEGIN
   SELECT Codigo, Municipio FROM Fiscal_MunicipiosIBGE WHERE Uf = p_Uf ORDER BY Municipio;

@@ -471,6 +471,7 @@ namespace FiscalLibrary.NotaFiscal.Lotes
 
             if (_genericFilter != string.Empty)
             {
+                string genericFilterDigitado = _genericFilter;
                 _genericFilter = TalberiaCsla.FilterParser.Parse(_genericFilter);
                 filter.Append("(");
                 filter.Append(string.Format("NumeroLote LIKE '{0}' OR ", _genericFilter));
@@ -482,6 +483,7 @@ namespace FiscalLibrary.NotaFiscal.Lotes
                 filter.Append(string.Format("ProtocoloNumero LIKE '%{0}%' OR ", _genericFilter));
                 filter.Append(string.Format("NomeFantasia LIKE '%{0}%' OR ", _genericFilter));
                 filter.Append(")");
+                _genericFilter = genericFilterDigitado;
             }
 
             string _generatedFilter = filter.ToString();

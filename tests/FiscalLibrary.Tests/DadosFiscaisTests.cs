@@ -65,6 +65,18 @@ namespace FiscalLibrary.Tests
     }
 
     [Fact]
+    public void Unidade_QueEmiteNfseSemSerieId_NaoSalva()
+    {
+      UnidadeOrganizacionalDadoFiscal d = NovoDadoFiscal(CriarUnidade(NovoCnpj()), 4314100);
+      d.CnaeId = d.CnaeServicoId = Guid.NewGuid();
+      d.CodigoNaturezaOperacaoPrincipal = 1;
+      d.EmiteNfse = true;
+      Mensagem m = UnidadeOrganizacionalDadoFiscal.TrySave(ref d);
+      Assert.False(m.Sucesso);
+      Assert.EndsWith("Cód. Série RPS é obrigatória", m.ToString());
+    }
+
+    [Fact]
     public void Unidade_ExcluirInexistente_NaoExcluiNada()
     {
       Assert.True(UnidadeOrganizacionalDadoFiscal.TryDelete(Guid.NewGuid()).Sucesso);

@@ -35,6 +35,23 @@ namespace FiscalLibrary.Tests
     }
 
     [Fact]
+    public void FiltroGenerico_IgualACadaChamadaEGuardaOTextoDigitado()
+    {
+      NfsePesquisa nfse = NfsePesquisa.New();
+      nfse.GenericFilter = "D'Alva";
+      string filtro = nfse.GetFilter();
+      Assert.Contains("TomadorRazaoSocial LIKE '%D''Alva%'", filtro);
+      Assert.Equal(filtro, nfse.GetFilter());
+      Assert.Equal("D'Alva", nfse.GenericFilter);
+
+      RpsLotePesquisa lote = RpsLotePesquisa.New();
+      lote.GenericFilter = "D'Alva";
+      filtro = lote.GetFilter();
+      Assert.Equal(filtro, lote.GetFilter());
+      Assert.Equal("D'Alva", lote.GenericFilter);
+    }
+
+    [Fact]
     public void RpsLotePesquisa_MontaFiltro()
     {
       RpsLotePesquisa p = RpsLotePesquisa.New();

@@ -92,6 +92,18 @@ namespace FiscalLibrary.Tests
     }
 
     [Fact]
+    public void Excluir_SoOMunicipioExcluido()
+    {
+      int fica = Criar("AM", "Fica");
+      int sai = Criar("AM", "Sai");
+      MunicipioIBGE m = MunicipioIBGE.Get(sai);
+      m.Delete();
+      m.Save();
+      Assert.False(MunicipioIBGE.Get(sai).HasData);
+      Assert.True(MunicipioIBGE.Get(fica).HasData);
+    }
+
+    [Fact]
     public void Clear_EsvaziaATabela()
     {
       Criar("MG", "Qualquer");

@@ -191,6 +191,25 @@ namespace FiscalLibrary.Tests
     }
 
     [Fact]
+    public void Pesquisa_StatusExato()
+    {
+      string cnpj0 = NovoCnpj();
+      string cnpj1 = NovoCnpj();
+      Guid unidade = CriarEmissor(cnpj0);
+      Guid contato = CriarTomador(cnpj1, "Cliente");
+      Nfse gerada = NovaNfse(unidade, cnpj0, contato, cnpj1, 100m);
+      Assert.True(Nfse.TrySave(ref gerada).Sucesso);
+      Nfse emLote = NovaNfse(unidade, cnpj0, contato, cnpj1, 200m);
+      emLote.StatusRegistro = NfseStatusRegistro.LoteGerado;
+      Assert.True(Nfse.TrySave(ref emLote).Sucesso);
+
+      NfsePesquisa pesquisa = NfsePesquisa.New();
+      pesquisa.UnidadeOrganizacionalId = unidade.ToString();
+      pesquisa.StatusRegistro = "G";
+      Assert.Equal(gerada.Id, NfseViewListInfo.Get(pesquisa.GetFilter(), true).Single().Id);
+    }
+
+    [Fact]
     public void BuscasProntas_PorLoteSerieNumeroETomador()
     {
       string cnpj0 = NovoCnpj();

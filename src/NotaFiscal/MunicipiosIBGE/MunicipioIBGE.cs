@@ -236,7 +236,8 @@ namespace FiscalLibrary.NotaFiscal.MunicipiosIBGE {
     private void ExecuteDelete(OtmSqlConnection cn, Criteria criteria) {
       using (OtmSqlCommand cm = cn.CreateCommand()) {
         cm.CommandType = System.Data.CommandType.StoredProcedure;
-        cm.CommandText = "Fiscal_MunicipioIBGE_DeleteAll";        
+        cm.CommandText = criteria.Codigo == 0 ? "Fiscal_MunicipioIBGE_DeleteAll" : "Fiscal_MunicipioIBGE_Delete";
+        if (criteria.Codigo != 0) cm.Parameters.AddWithValue("@Codigo", criteria.Codigo);
         cm.ExecuteNonQuery();
       }
     }

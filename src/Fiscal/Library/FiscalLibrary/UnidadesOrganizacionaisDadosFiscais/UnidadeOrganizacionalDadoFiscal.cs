@@ -569,6 +569,7 @@ namespace FiscalLibrary.UnidadesOrganizacionaisDadosFiscais
 			ValidationRules.AddDependantProperty("EmiteNfse", "CnaeServicoId");
 			ValidationRules.AddDependantProperty("EmiteNfse", "CodigoNaturezaOperacaoPrincipal");
 			ValidationRules.AddDependantProperty("EmiteNfse", "SerieRPS");
+			ValidationRules.AddDependantProperty("EmiteNfse", "Nfse_SerieId");
 			ValidationRules.AddDependantProperty("EmiteNfse", "AliquotaIR");
 			ValidationRules.AddDependantProperty("EmiteNfse", "AliquotaCOFINS");
 			ValidationRules.AddDependantProperty("EmiteNfse", "AliquotaCS");

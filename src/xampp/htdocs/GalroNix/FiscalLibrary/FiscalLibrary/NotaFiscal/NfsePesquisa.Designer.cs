@@ -1992,7 +1992,7 @@ namespace FiscalLibrary.NotaFiscal
                 sb.Append(string.Format("MensagemRetorno LIKE '%{0}%' AND ", FilterParser.Parse(_mensagemRetorno)));
             
             if (!string.IsNullOrEmpty(_statusRegistro))
-                sb.Append(string.Format("StatusRegistro LIKE '%{0}%' AND ", FilterParser.Parse(_statusRegistro)));
+                sb.Append(string.Format("StatusRegistro LIKE '{0}' AND ", FilterParser.Parse(_statusRegistro)));
             
             if (!string.IsNullOrEmpty(_unidadeOrganizacionalId))
                 sb.Append(string.Format("UnidadeOrganizacionalId LIKE '{0}' AND ", FilterParser.Parse(_unidadeOrganizacionalId)));
@@ -2029,6 +2029,7 @@ namespace FiscalLibrary.NotaFiscal
 
             if (_genericFilter != string.Empty)
             {
+                string genericFilterDigitado = _genericFilter;
                 _genericFilter = FilterParser.Parse(_genericFilter);
                 sb.Append("(");
                 sb.Append(string.Format("NfseNumero LIKE '%{0}%' OR ", _genericFilter));
@@ -2047,6 +2048,7 @@ namespace FiscalLibrary.NotaFiscal
                 sb.Append(string.Format("ContatoId LIKE '{0}' OR ", _genericFilter));
                 sb.Append(string.Format("NomeIdentificacaoRapida LIKE '%{0}%' OR ", _genericFilter));
                 sb.Append(")");
+                _genericFilter = genericFilterDigitado;
             }
 
             var result = sb.ToString();
