@@ -32,8 +32,7 @@ CREATE TABLE Financeiro_UnidadesOrganizacionaisDadosFiscais (
 
 -- The unit's fiscal data with its CPF/CNPJ as digits.
 CREATE VIEW Financeiro_UnidadesOrganizacionaisDadosFiscais_View AS
-  SELECT d.*, REPLACE(REPLACE(REPLACE(u.CpfCnpj, '.', ''), '-', ''), '/', '') AS CpfCnpj,
-         u.NomeFantasia AS UnidadeOrganizacionalNomeFantasia, u.NomeRazaoSocial AS UnidadeOrganizacionalNomeRazaoSocial
+  SELECT d.*, REPLACE(REPLACE(REPLACE(u.CpfCnpj, '.', ''), '-', ''), '/', '') AS CpfCnpj
   FROM Financeiro_UnidadesOrganizacionaisDadosFiscais d
   JOIN Principal_UnidadesOrganizacionais u ON u.Id = d.Principal_UnidadeOrganizacionalId;
 

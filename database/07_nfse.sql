@@ -475,12 +475,9 @@ BEGIN
   SET p_NewRegistroVersao = v_RegistroVersao;
 END //
 
--- A note that is another's retention base can't go; its own links go with it.
+-- The note's retention links go with it.
 CREATE PROCEDURE Fiscal_Nfse_Delete(IN p_Id CHAR(36))
 BEGIN
-  IF EXISTS (SELECT 1 FROM Nfse_BaseRetencoes WHERE NfseBaseId = p_Id AND NfseId <> p_Id) THEN
-    SIGNAL SQLSTATE '45000' SET MESSAGE_TEXT = 'A NFS-e é base de retenção de outra NFS-e e não pode ser excluída.';
-  END IF;
   DELETE FROM Nfse_BaseRetencoes WHERE NfseId = p_Id OR NfseBaseId = p_Id;
   DELETE FROM Fiscal_Nfse WHERE Id = p_Id;
 END //

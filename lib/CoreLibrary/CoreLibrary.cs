@@ -10,13 +10,7 @@ namespace CoreLibrary
     /// <summary>The main database: the setting FISCAL_PRINCIPAL_CONNECTION of the environment.</summary>
     public static string PrincipalConnections
     {
-      get
-      {
-        string value = Environment.GetEnvironmentVariable("FISCAL_PRINCIPAL_CONNECTION");
-        if (string.IsNullOrEmpty(value))
-          throw new InvalidOperationException("Conexão principal não configurada (FISCAL_PRINCIPAL_CONNECTION)");
-        return value;
-      }
+      get { return Environment.GetEnvironmentVariable("FISCAL_PRINCIPAL_CONNECTION"); }
     }
   }
 
@@ -42,8 +36,8 @@ namespace CoreLibrary
 
     internal OtmSqlCommand(SqlCommand command) { _command = command; }
 
-    public CommandType CommandType { get { return _command.CommandType; } set { _command.CommandType = value; } }
-    public string CommandText { get { return _command.CommandText; } set { _command.CommandText = value; } }
+    public CommandType CommandType { set { _command.CommandType = value; } }
+    public string CommandText { set { _command.CommandText = value; } }
     public SqlParameterCollection Parameters { get { return _command.Parameters; } }
 
     public IDataReader ExecuteReader() { return _command.ExecuteReader(); }

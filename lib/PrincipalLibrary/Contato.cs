@@ -10,7 +10,7 @@ namespace PrincipalLibrary.Contatos
   [Serializable()]
   public class Contato : ReadOnlyBase<Contato>
   {
-    #region Properties
+    #region Business Properties
     Guid _id;
     string _cpfCnpj = string.Empty, _nomeRazaoSocial = string.Empty, _inscricaoMunicipal = string.Empty, _cep = string.Empty;
     string _logradouro = string.Empty, _numero = string.Empty, _complemento = string.Empty, _bairro = string.Empty;
@@ -42,13 +42,11 @@ namespace PrincipalLibrary.Contatos
     {
       get { return (_email != string.Empty ? _email : _emailCobranca).Split(';')[0]; }
     }
-
-    protected override object GetIdValue() { return _id; }
     #endregion
 
+    #region Factory Methods
     private Contato() { }
 
-    #region Get
     /// <summary>Finds the contact by CPF/CNPJ, masked or not.</summary>
     public static bool ObterPorCpfCnpj(string cpfCnpj, out Contato contato)
     {
@@ -60,7 +58,9 @@ namespace PrincipalLibrary.Contatos
     {
       return (valor ?? string.Empty).Trim().Replace(".", "").Replace("-", "").Replace("/", "");
     }
+    #endregion
 
+    #region Data Access
     [Serializable()]
     private class Criteria
     {
@@ -72,7 +72,15 @@ namespace PrincipalLibrary.Contatos
     {
       using (OtmSqlConnection cn = new OtmSqlConnection(CoreDatabase.PrincipalConnections))
       {
-        try { cn.Open(); } catch (Exception ex) { throw new DatabaseConnectionException(cn.SqlConnection, ex); }
+        try
+        {
+          cn.Open();
+        }
+        catch (Exception ex)
+        {
+          throw new DatabaseConnectionException(cn.SqlConnection, ex);
+        }
+
         using (OtmSqlCommand cm = cn.CreateCommand())
         {
           cm.CommandType = CommandType.StoredProcedure;

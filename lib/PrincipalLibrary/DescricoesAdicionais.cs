@@ -13,36 +13,48 @@ namespace PrincipalLibrary.UnidadesOrganizacionais.DescricoesAdicionais
   [Serializable()]
   public class DescricoesAdicionaisViewChildInfo : ReadOnlyBase<DescricoesAdicionaisViewChildInfo>
   {
-    Guid _id;
+    #region Business Properties
     bool _ativo;
-    string _condicao = string.Empty, _descricao = string.Empty;
+    string _condicao = string.Empty;
+    string _descricao = string.Empty;
 
-    public Guid Id { get { return _id; } }
     public bool Ativo { get { return _ativo; } }
     public string Condicao { get { return _condicao; } }
     public string Descricao { get { return _descricao; } }
-    protected override object GetIdValue() { return _id; }
+    #endregion
 
+    #region Factory Methods
     private DescricoesAdicionaisViewChildInfo() { }
 
     internal static DescricoesAdicionaisViewChildInfo Get(SafeDataReader dr)
     {
       DescricoesAdicionaisViewChildInfo item = new DescricoesAdicionaisViewChildInfo();
-      try
-      {
-        item._id = dr.GetGuid("Id");
-        item._ativo = dr.GetBoolean("Ativo");
-        item._condicao = dr.GetString("Condicao");
-        item._descricao = dr.GetString("Descricao");
-      }
-      catch (Exception ex) { throw new DataReaderException(ex); }
+      item.Fetch(dr);
       return item;
     }
+    #endregion
+
+    #region Data Access
+    private void Fetch(SafeDataReader dr)
+    {
+      try
+      {
+        _ativo = dr.GetBoolean("Ativo");
+        _condicao = dr.GetString("Condicao");
+        _descricao = dr.GetString("Descricao");
+      }
+      catch (Exception ex)
+      {
+        throw new DataReaderException(ex);
+      }
+    }
+    #endregion
   }
 
   [Serializable()]
   public class DescricoesAdicionaisViewListInfo : ReadOnlyListBase<DescricoesAdicionaisViewListInfo, DescricoesAdicionaisViewChildInfo>
   {
+    #region Factory Methods
     private DescricoesAdicionaisViewListInfo() { }
 
     /// <summary>The unit's active additional descriptions, in their order.</summary>
@@ -60,12 +72,18 @@ namespace PrincipalLibrary.UnidadesOrganizacionais.DescricoesAdicionais
       }
       return mensagem;
     }
+    #endregion
 
+    #region Data Access
     [Serializable()]
     private class FilterCriteria
     {
       public Guid UnidadeOrganizacionalId;
-      public FilterCriteria(Guid unidadeOrganizacionalId) { UnidadeOrganizacionalId = unidadeOrganizacionalId; }
+
+      public FilterCriteria(Guid unidadeOrganizacionalId)
+      {
+        UnidadeOrganizacionalId = unidadeOrganizacionalId;
+      }
     }
 
     private void DataPortal_Fetch(FilterCriteria criteria)
@@ -73,7 +91,15 @@ namespace PrincipalLibrary.UnidadesOrganizacionais.DescricoesAdicionais
       RaiseListChangedEvents = false;
       using (OtmSqlConnection cn = new OtmSqlConnection(CoreDatabase.PrincipalConnections))
       {
-        try { cn.Open(); } catch (Exception ex) { throw new DatabaseConnectionException(cn.SqlConnection, ex); }
+        try
+        {
+          cn.Open();
+        }
+        catch (Exception ex)
+        {
+          throw new DatabaseConnectionException(cn.SqlConnection, ex);
+        }
+
         using (OtmSqlCommand cm = cn.CreateCommand())
         {
           cm.CommandType = CommandType.StoredProcedure;
@@ -82,12 +108,14 @@ namespace PrincipalLibrary.UnidadesOrganizacionais.DescricoesAdicionais
           using (SafeDataReader dr = new SafeDataReader(cm.ExecuteReader()))
           {
             IsReadOnly = false;
-            while (dr.Read()) Add(DescricoesAdicionaisViewChildInfo.Get(dr));
+            while (dr.Read())
+              Add(DescricoesAdicionaisViewChildInfo.Get(dr));
             IsReadOnly = true;
           }
         }
       }
       RaiseListChangedEvents = true;
     }
+    #endregion
   }
 }

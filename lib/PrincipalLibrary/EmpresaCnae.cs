@@ -10,34 +10,45 @@ namespace PrincipalLibrary.UnidadesOrganizacionais.EmpresaCnae
   [Serializable()]
   public class EmpresaCnaeViewChildInfo : ReadOnlyBase<EmpresaCnaeViewChildInfo>
   {
+    #region Business Properties
     Guid _id;
-    int _codigoCnae;
     string _codigoCnaeDescricao = string.Empty;
 
     public Guid Id { get { return _id; } }
-    public int CodigoCnae { get { return _codigoCnae; } }
     public string CodigoCnaeDescricao { get { return _codigoCnaeDescricao; } }
-    protected override object GetIdValue() { return _id; }
+    #endregion
 
+    #region Factory Methods
     private EmpresaCnaeViewChildInfo() { }
 
     internal static EmpresaCnaeViewChildInfo Get(SafeDataReader dr)
     {
       EmpresaCnaeViewChildInfo item = new EmpresaCnaeViewChildInfo();
-      try
-      {
-        item._id = dr.GetGuid("Id");
-        item._codigoCnae = dr.GetInt32("CodigoCnae");
-        item._codigoCnaeDescricao = dr.GetString("CodigoCnaeDescricao");
-      }
-      catch (Exception ex) { throw new DataReaderException(ex); }
+      item.Fetch(dr);
       return item;
     }
+    #endregion
+
+    #region Data Access
+    private void Fetch(SafeDataReader dr)
+    {
+      try
+      {
+        _id = dr.GetGuid("Id");
+        _codigoCnaeDescricao = dr.GetString("CodigoCnaeDescricao");
+      }
+      catch (Exception ex)
+      {
+        throw new DataReaderException(ex);
+      }
+    }
+    #endregion
   }
 
   [Serializable()]
   public class EmpresaCnaeViewListInfo : ReadOnlyListBase<EmpresaCnaeViewListInfo, EmpresaCnaeViewChildInfo>
   {
+    #region Factory Methods
     private EmpresaCnaeViewListInfo() { }
 
     /// <summary>The unit's CNAE with that code.</summary>
@@ -45,13 +56,20 @@ namespace PrincipalLibrary.UnidadesOrganizacionais.EmpresaCnae
     {
       return DataPortal.Fetch<EmpresaCnaeViewListInfo>(new FilterCriteria(codigoCnae, unidadeOrganizacionalId));
     }
+    #endregion
 
+    #region Data Access
     [Serializable()]
     private class FilterCriteria
     {
       public int CodigoCnae;
       public Guid UnidadeOrganizacionalId;
-      public FilterCriteria(int codigoCnae, Guid unidadeOrganizacionalId) { CodigoCnae = codigoCnae; UnidadeOrganizacionalId = unidadeOrganizacionalId; }
+
+      public FilterCriteria(int codigoCnae, Guid unidadeOrganizacionalId)
+      {
+        CodigoCnae = codigoCnae;
+        UnidadeOrganizacionalId = unidadeOrganizacionalId;
+      }
     }
 
     private void DataPortal_Fetch(FilterCriteria criteria)
@@ -59,7 +77,15 @@ namespace PrincipalLibrary.UnidadesOrganizacionais.EmpresaCnae
       RaiseListChangedEvents = false;
       using (OtmSqlConnection cn = new OtmSqlConnection(CoreDatabase.PrincipalConnections))
       {
-        try { cn.Open(); } catch (Exception ex) { throw new DatabaseConnectionException(cn.SqlConnection, ex); }
+        try
+        {
+          cn.Open();
+        }
+        catch (Exception ex)
+        {
+          throw new DatabaseConnectionException(cn.SqlConnection, ex);
+        }
+
         using (OtmSqlCommand cm = cn.CreateCommand())
         {
           cm.CommandType = CommandType.StoredProcedure;
@@ -69,12 +95,14 @@ namespace PrincipalLibrary.UnidadesOrganizacionais.EmpresaCnae
           using (SafeDataReader dr = new SafeDataReader(cm.ExecuteReader()))
           {
             IsReadOnly = false;
-            while (dr.Read()) Add(EmpresaCnaeViewChildInfo.Get(dr));
+            while (dr.Read())
+              Add(EmpresaCnaeViewChildInfo.Get(dr));
             IsReadOnly = true;
           }
         }
       }
       RaiseListChangedEvents = true;
     }
+    #endregion
   }
 }

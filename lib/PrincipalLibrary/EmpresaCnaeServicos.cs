@@ -10,12 +10,15 @@ namespace PrincipalLibrary.UnidadesOrganizacionais.EmpresaCnaeServicos
   [Serializable()]
   public class EmpresaCnaeServicoViewChildInfo : ReadOnlyBase<EmpresaCnaeServicoViewChildInfo>
   {
-    Guid _id;
-    string _codigo = string.Empty, _descricao = string.Empty, _itemListaServico = string.Empty, _descricaoSubItem = string.Empty;
+    #region Business Properties
+    string _codigo = string.Empty;
+    string _descricao = string.Empty;
+    string _itemListaServico = string.Empty;
+    string _descricaoSubItem = string.Empty;
     decimal _aliquota;
-    bool _retemPCC, _retemIR;
+    bool _retemPCC;
+    bool _retemIR;
 
-    public Guid Id { get { return _id; } }
     public string Codigo { get { return _codigo; } }
     public string Descricao { get { return _descricao; } }
     public string ItemListaServico { get { return _itemListaServico; } }
@@ -24,32 +27,44 @@ namespace PrincipalLibrary.UnidadesOrganizacionais.EmpresaCnaeServicos
     public decimal Aliquota { get { return _aliquota; } }
     public bool RetemPCC { get { return _retemPCC; } }
     public bool RetemIR { get { return _retemIR; } }
-    protected override object GetIdValue() { return _id; }
+    #endregion
 
+    #region Factory Methods
     private EmpresaCnaeServicoViewChildInfo() { }
 
     internal static EmpresaCnaeServicoViewChildInfo Get(SafeDataReader dr)
     {
       EmpresaCnaeServicoViewChildInfo item = new EmpresaCnaeServicoViewChildInfo();
-      try
-      {
-        item._id = dr.GetGuid("Id");
-        item._codigo = dr.GetString("Codigo");
-        item._descricao = dr.GetString("Descricao");
-        item._itemListaServico = dr.GetString("ItemListaServico");
-        item._descricaoSubItem = dr.GetString("DescricaoSubItem");
-        item._aliquota = dr.GetDecimal("Aliquota");
-        item._retemPCC = dr.GetBoolean("RetemPCC");
-        item._retemIR = dr.GetBoolean("RetemIR");
-      }
-      catch (Exception ex) { throw new DataReaderException(ex); }
+      item.Fetch(dr);
       return item;
     }
+    #endregion
+
+    #region Data Access
+    private void Fetch(SafeDataReader dr)
+    {
+      try
+      {
+        _codigo = dr.GetString("Codigo");
+        _descricao = dr.GetString("Descricao");
+        _itemListaServico = dr.GetString("ItemListaServico");
+        _descricaoSubItem = dr.GetString("DescricaoSubItem");
+        _aliquota = dr.GetDecimal("Aliquota");
+        _retemPCC = dr.GetBoolean("RetemPCC");
+        _retemIR = dr.GetBoolean("RetemIR");
+      }
+      catch (Exception ex)
+      {
+        throw new DataReaderException(ex);
+      }
+    }
+    #endregion
   }
 
   [Serializable()]
   public class EmpresaCnaeServicoViewListInfo : ReadOnlyListBase<EmpresaCnaeServicoViewListInfo, EmpresaCnaeServicoViewChildInfo>
   {
+    #region Factory Methods
     private EmpresaCnaeServicoViewListInfo() { }
 
     /// <summary>The service of the unit's CNAE with that municipal tax code.</summary>
@@ -57,13 +72,20 @@ namespace PrincipalLibrary.UnidadesOrganizacionais.EmpresaCnaeServicos
     {
       return DataPortal.Fetch<EmpresaCnaeServicoViewListInfo>(new FilterCriteria(empresaCnaeId, codigoTributacaoMunicipio));
     }
+    #endregion
 
+    #region Data Access
     [Serializable()]
     private class FilterCriteria
     {
       public Guid EmpresaCnaeId;
       public string Codigo;
-      public FilterCriteria(Guid empresaCnaeId, string codigo) { EmpresaCnaeId = empresaCnaeId; Codigo = codigo; }
+
+      public FilterCriteria(Guid empresaCnaeId, string codigo)
+      {
+        EmpresaCnaeId = empresaCnaeId;
+        Codigo = codigo;
+      }
     }
 
     private void DataPortal_Fetch(FilterCriteria criteria)
@@ -71,7 +93,15 @@ namespace PrincipalLibrary.UnidadesOrganizacionais.EmpresaCnaeServicos
       RaiseListChangedEvents = false;
       using (OtmSqlConnection cn = new OtmSqlConnection(CoreDatabase.PrincipalConnections))
       {
-        try { cn.Open(); } catch (Exception ex) { throw new DatabaseConnectionException(cn.SqlConnection, ex); }
+        try
+        {
+          cn.Open();
+        }
+        catch (Exception ex)
+        {
+          throw new DatabaseConnectionException(cn.SqlConnection, ex);
+        }
+
         using (OtmSqlCommand cm = cn.CreateCommand())
         {
           cm.CommandType = CommandType.StoredProcedure;
@@ -81,12 +111,14 @@ namespace PrincipalLibrary.UnidadesOrganizacionais.EmpresaCnaeServicos
           using (SafeDataReader dr = new SafeDataReader(cm.ExecuteReader()))
           {
             IsReadOnly = false;
-            while (dr.Read()) Add(EmpresaCnaeServicoViewChildInfo.Get(dr));
+            while (dr.Read())
+              Add(EmpresaCnaeServicoViewChildInfo.Get(dr));
             IsReadOnly = true;
           }
         }
       }
       RaiseListChangedEvents = true;
     }
+    #endregion
   }
 }

@@ -1,6 +1,5 @@
 using System;
 using System.Globalization;
-using System.Linq;
 using System.Text;
 
 namespace PrincipalLibrary.UnidadesOrganizacionais.PadraoNfse
@@ -10,22 +9,23 @@ namespace PrincipalLibrary.UnidadesOrganizacionais.PadraoNfse
   {
     public enum PadraoMunicipio { PadraoAbrasf, PadraoEsteio, PadraoSerra }
 
-    // The municipalities whose standard is not ABRASF's, by IBGE code.
-    static readonly (int Codigo, string Nome, PadraoMunicipio Padrao)[] Municipios =
+    private string _nome = string.Empty;
+
+    public PadraoNfseMunicipio(string municipio)
     {
-      (4307708, "Esteio", PadraoMunicipio.PadraoEsteio),
-      (4314100, "Passo Fundo", PadraoMunicipio.PadraoEsteio),
-      (3205002, "Serra", PadraoMunicipio.PadraoSerra),
-    };
+      if (municipio != null)
+        _nome = municipio.Trim();
+    }
 
-    readonly string _nome;
-
-    public PadraoNfseMunicipio(string municipio) { _nome = (municipio ?? string.Empty).Trim(); }
-
+    /// <summary>The municipalities whose standard is not ABRASF's, by IBGE code; any other has no name here.</summary>
     public PadraoNfseMunicipio(int municipioCodigoIBGE)
     {
-      var m = Municipios.FirstOrDefault(x => x.Codigo == municipioCodigoIBGE);
-      _nome = m.Nome ?? string.Empty;
+      switch (municipioCodigoIBGE)
+      {
+        case 4307708: _nome = "Esteio"; break;
+        case 4314100: _nome = "Passo Fundo"; break;
+        case 3205002: _nome = "Serra"; break;
+      }
     }
 
     /// <summary>The municipality's name without accents and spaces ("Passo Fundo" is "PassoFundo").</summary>
@@ -33,17 +33,28 @@ namespace PrincipalLibrary.UnidadesOrganizacionais.PadraoNfse
     {
       get
       {
-        string d = _nome.Normalize(NormalizationForm.FormD);
-        return new string(d.Where(c => CharUnicodeInfo.GetUnicodeCategory(c) != UnicodeCategory.NonSpacingMark && c != ' ').ToArray());
+        StringBuilder municipio = new StringBuilder();
+        foreach (char c in _nome.Normalize(NormalizationForm.FormD))
+        {
+          if (c != ' ' && CharUnicodeInfo.GetUnicodeCategory(c) != UnicodeCategory.NonSpacingMark)
+            municipio.Append(c);
+        }
+        return municipio.ToString();
       }
     }
 
     public PadraoMunicipio ObterPadraoMunicipio()
     {
-      var m = Municipios.FirstOrDefault(x => string.Equals(Sem(x.Nome), Municipio, StringComparison.OrdinalIgnoreCase));
-      return m.Nome == null ? PadraoMunicipio.PadraoAbrasf : m.Padrao;
+      switch (Municipio.ToUpperInvariant())
+      {
+        case "ESTEIO":
+        case "PASSOFUNDO":
+          return PadraoMunicipio.PadraoEsteio;
+        case "SERRA":
+          return PadraoMunicipio.PadraoSerra;
+        default:
+          return PadraoMunicipio.PadraoAbrasf;
+      }
     }
-
-    static string Sem(string nome) { return nome.Replace(" ", ""); }
   }
 }

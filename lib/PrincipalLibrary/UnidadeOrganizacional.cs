@@ -11,13 +11,11 @@ namespace PrincipalLibrary.UnidadesOrganizacionais
   [Serializable()]
   public class UnidadeOrganizacional : ReadOnlyBase<UnidadeOrganizacional>
   {
-    #region Properties
-    Guid _id;
+    #region Business Properties
     string _nomeFantasia = string.Empty, _nomeRazaoSocial = string.Empty, _logradouro = string.Empty, _numero = string.Empty;
     string _complemento = string.Empty, _bairro = string.Empty, _municipio = string.Empty, _uf = string.Empty, _cep = string.Empty;
     string _email = string.Empty, _telefone1DDD = string.Empty, _telefone1 = string.Empty;
 
-    public Guid Id { get { return _id; } }
     public string NomeFantasia { get { return _nomeFantasia; } }
     public string NomeRazaoSocial { get { return _nomeRazaoSocial; } }
     public string Logradouro { get { return _logradouro; } }
@@ -30,13 +28,11 @@ namespace PrincipalLibrary.UnidadesOrganizacionais
     public string Email { get { return _email; } }
     public string Telefone1DDD { get { return _telefone1DDD; } }
     public string Telefone1 { get { return _telefone1; } }
-
-    protected override object GetIdValue() { return _id; }
     #endregion
 
+    #region Factory Methods
     private UnidadeOrganizacional() { }
 
-    #region Get
     public static UnidadeOrganizacional Get(Guid id)
     {
       return DataPortal.Fetch<UnidadeOrganizacional>(new Criteria(id));
@@ -59,7 +55,9 @@ namespace PrincipalLibrary.UnidadesOrganizacionais
         mensagem = new Mensagem(string.Format(MensagemErroSF.RegistroNaoEncontrado, businessObject.GetType().Name));
       return mensagem;
     }
+    #endregion
 
+    #region Data Access
     [Serializable()]
     private class Criteria
     {
@@ -71,7 +69,15 @@ namespace PrincipalLibrary.UnidadesOrganizacionais
     {
       using (OtmSqlConnection cn = new OtmSqlConnection(CoreDatabase.PrincipalConnections))
       {
-        try { cn.Open(); } catch (Exception ex) { throw new DatabaseConnectionException(cn.SqlConnection, ex); }
+        try
+        {
+          cn.Open();
+        }
+        catch (Exception ex)
+        {
+          throw new DatabaseConnectionException(cn.SqlConnection, ex);
+        }
+
         using (OtmSqlCommand cm = cn.CreateCommand())
         {
           cm.CommandType = CommandType.StoredProcedure;
@@ -82,7 +88,6 @@ namespace PrincipalLibrary.UnidadesOrganizacionais
             if (!ReadData(dr)) return;
             try
             {
-              _id = dr.GetGuid("Id");
               _nomeFantasia = dr.GetString("NomeFantasia");
               _nomeRazaoSocial = dr.GetString("NomeRazaoSocial");
               _logradouro = dr.GetString("Logradouro");

@@ -101,12 +101,7 @@ namespace Talberia
         while (true)
         {
           if (Take("*")) v *= Unary();
-          else if (Take("/"))
-          {
-            decimal d = Unary();
-            if (d == 0) throw new CalculatorFormatException("Divisão por zero: " + _s);
-            v /= d;
-          }
+          else if (Take("/")) v /= Unary();
           else return v;
         }
       }

@@ -19,9 +19,12 @@ namespace Talberia.TagManagement
   /// <summary>An object whose properties tags may name, under a name.</summary>
   public class ClassInfo
   {
-    public ClassInfo(string name, object instance) { Name = name; Instance = instance; }
-    public string Name { get; private set; }
-    public object Instance { get; private set; }
+    readonly string _name;
+    readonly object _instance;
+
+    public ClassInfo(string name, object instance) { _name = name; _instance = instance; }
+    public string Name { get { return _name; } }
+    public object Instance { get { return _instance; } }
   }
 
   public class ClassInfoCollection : Collection<ClassInfo> { }

@@ -1,5 +1,4 @@
 using System;
-using System.Linq;
 using System.Text;
 
 namespace Talberia
@@ -16,7 +15,7 @@ namespace Talberia
       string raw = RemoveMask(value);
       foreach (string mask in masks)
       {
-        if (mask.Count(c => c == '#') != raw.Length) continue;
+        if (mask.Length - mask.Replace("#", string.Empty).Length != raw.Length) continue;
         StringBuilder sb = new StringBuilder();
         int i = 0;
         foreach (char c in mask) sb.Append(c == '#' ? raw[i++] : c);
@@ -28,7 +27,15 @@ namespace Talberia
     /// <summary>Keeps only the letters and digits.</summary>
     public static string RemoveMask(string value)
     {
-      return value == null ? string.Empty : new string(value.Where(char.IsLetterOrDigit).ToArray());
+      StringBuilder sb = new StringBuilder();
+      if (value != null)
+      {
+        foreach (char c in value)
+        {
+          if (char.IsLetterOrDigit(c)) sb.Append(c);
+        }
+      }
+      return sb.ToString();
     }
   }
 
@@ -38,7 +45,11 @@ namespace Talberia
     public static bool CnpjValid(string cnpj)
     {
       string d = MaskedString.RemoveMask(cnpj);
-      if (d.Length != 14 || !d.All(char.IsDigit) || d.Distinct().Count() == 1) return false;
+      if (d.Length != 14 || d.Replace(d[0].ToString(), string.Empty).Length == 0) return false;
+      foreach (char c in d)
+      {
+        if (!char.IsDigit(c)) return false;
+      }
       return Digito(d, 12) == d[12] - '0' && Digito(d, 13) == d[13] - '0';
     }
 
@@ -60,12 +71,8 @@ namespace Talberia
   {
     public enum Operacao
     {
-      TributadaNoMunicipio = 1,
       TributadaForaDoMunicipio = 2,
-      Isencao = 3,
-      Imune = 4,
       TributadaPeloPrestadorESuspensaPorDecisao = 5,
-      ExigibilidadeSuspensaProcedimentoAdministrativo = 6,
       NaoIncidencia = 7,
       ExigibilidadeSuspensaVariasAliquotas = 8,
       ExigibilidadeSuspensaVariasAliquotasNaoIncidencia = 9,

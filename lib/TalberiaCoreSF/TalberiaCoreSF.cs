@@ -7,13 +7,15 @@ namespace TalberiaCoreSF
   public class Mensagem
   {
     readonly string _texto;
+    readonly bool _sucesso;
+    Exception _exception;
 
-    public Mensagem() { Sucesso = true; _texto = string.Empty; }
-    public Mensagem(string texto) { Sucesso = false; _texto = texto; }
-    internal Mensagem(Exception exception) : this(exception.Message) { Exception = exception; }
+    public Mensagem() { _sucesso = true; _texto = string.Empty; }
+    public Mensagem(string texto) { _sucesso = false; _texto = texto; }
+    internal Mensagem(Exception exception) : this(exception.Message) { _exception = exception; }
 
-    public bool Sucesso { get; private set; }
-    public Exception Exception { get; private set; }
+    public bool Sucesso { get { return _sucesso; } }
+    public Exception Exception { get { return _exception; } }
     public override string ToString() { return _texto; }
   }
 

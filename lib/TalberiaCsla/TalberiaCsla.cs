@@ -1,5 +1,4 @@
 using System;
-using System.Linq;
 
 namespace TalberiaCsla
 {
@@ -15,7 +14,10 @@ namespace TalberiaCsla
     /// <summary>string.Format, with each text argument escaped by Parse.</summary>
     public static string Format(string format, params object[] args)
     {
-      return string.Format(format, args.Select(a => a is string ? Parse((string)a) : a).ToArray());
+      object[] parsed = new object[args.Length];
+      for (int i = 0; i < args.Length; i++)
+        parsed[i] = args[i] is string ? Parse((string)args[i]) : args[i];
+      return string.Format(format, parsed);
     }
   }
 

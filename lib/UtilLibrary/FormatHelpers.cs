@@ -1,5 +1,3 @@
-using System.Linq;
-
 namespace UtilLibrary
 {
   public static class FormatHelpers
@@ -8,7 +6,10 @@ namespace UtilLibrary
     public static string FormatarCpfCnpj(string valor)
     {
       if (valor == null) return string.Empty;
-      if (valor.Any(c => !char.IsDigit(c))) return valor;
+      foreach (char c in valor)
+      {
+        if (!char.IsDigit(c)) return valor;
+      }
       if (valor.Length == 11)
         return string.Format("{0}.{1}.{2}-{3}", valor.Substring(0, 3), valor.Substring(3, 3), valor.Substring(6, 3), valor.Substring(9, 2));
       if (valor.Length == 14)

@@ -1,7 +1,8 @@
 // Stand-in for CSLA.NET 3.x (namespaces Csla, Csla.Core, Csla.Data, Csla.Validation), written from
 // FiscalLibrary's calls: a local, in-process data portal, object state, validation rules, read-only and
-// name/value lists, SmartDate and SafeDataReader. Only the members FiscalLibrary calls, plus what the
-// product's own build of CSLA had (HasData, ReadData, the database exceptions, GuidRequired, ...).
+// name/value lists, SmartDate and SafeDataReader. Only the members FiscalLibrary calls, with what they mean
+// (PropertyHasChanged notifies PropertyChanged, IsReadOnly guards the lists), plus what the product's own
+// build of CSLA had (HasData, ReadData, the database exceptions, GuidRequired, ...).
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
@@ -106,7 +107,6 @@ namespace Csla
     protected virtual void DataPortal_Insert() { throw new NotSupportedException("DataPortal_Insert"); }
     protected virtual void DataPortal_Update() { throw new NotSupportedException("DataPortal_Update"); }
     protected virtual void DataPortal_DeleteSelf() { throw new NotSupportedException("DataPortal_DeleteSelf"); }
-    protected virtual void DataPortal_Delete(object criteria) { throw new NotSupportedException("DataPortal_Delete"); }
   }
 
   [Serializable]
@@ -237,8 +237,6 @@ namespace Csla
 
     public override bool Equals(object obj)
     {
-      if (obj is SmartDate) return ((SmartDate)obj)._date == _date;
-      if (obj is DateTime) return (DateTime)obj == _date;
       if (obj is string) return Text == (string)obj;
       return false;
     }

@@ -8,10 +8,10 @@ namespace SqlServerStandIn
 {
   class Session
   {
-    const byte PacketSqlBatch = 0x01, PacketRpc = 0x03, PacketReply = 0x04, PacketAttention = 0x06, PacketLogin7 = 0x10, PacketPrelogin = 0x12;
+    const byte PacketSqlBatch = 0x01, PacketRpc = 0x03, PacketReply = 0x04, PacketLogin7 = 0x10, PacketPrelogin = 0x12;
     const byte TokenColMetadata = 0x81, TokenRow = 0xD1, TokenDone = 0xFD, TokenDoneProc = 0xFE, TokenDoneInProc = 0xFF,
       TokenError = 0xAA, TokenEnvChange = 0xE3, TokenLoginAck = 0xAD, TokenReturnStatus = 0x79, TokenReturnValue = 0xAC;
-    const ushort DoneMore = 0x01, DoneError = 0x02, DoneCount = 0x10, DoneAttention = 0x20;
+    const ushort DoneMore = 0x01, DoneError = 0x02, DoneCount = 0x10;
     const ushort CmdSelect = 0xC1, CmdOther = 0xC3;
     const int PacketSize = 4096;
 
@@ -37,8 +37,6 @@ namespace SqlServerStandIn
             case PacketLogin7: Send(Login()); break;
             case PacketSqlBatch: Send(Batch(message)); break;
             case PacketRpc: Send(Rpc(message)); break;
-            case PacketAttention: { TdsWriter w = new TdsWriter(); Done(w, TokenDone, DoneAttention, 0, 0); Send(w); break; }
-            default: { TdsWriter w = new TdsWriter(); Error(w, 50000, "pedido TDS não suportado: " + type); Done(w, TokenDone, DoneError, 0, 0); Send(w); break; }
           }
         }
       }
@@ -194,38 +192,16 @@ namespace SqlServerStandIn
     static readonly Regex NoLock = new Regex(@"\s*WITH\s*\(\s*NOLOCK\s*\)", RegexOptions.IgnoreCase);
     static readonly Regex RowStar = new Regex(@"(\bAS\s+Row\s*,\s*)\*(\s+FROM\s+)([\w.]+)", RegexOptions.IgnoreCase);
 
-    /// <summary>The T-SQL that FiscalLibrary sends, in MariaDB's dialect: TOP n, WITH (NOLOCK), ", *" after ROW_NUMBER;
-    /// and a backslash, which is no escape in T-SQL.</summary>
+    /// <summary>The T-SQL that FiscalLibrary sends, in MariaDB's dialect: WITH (NOLOCK), ", *" after ROW_NUMBER,
+    /// and the TOP n that starts its statements (also around a sub-select) as a LIMIT n at their end.</summary>
     public static string Rewrite(string sql)
     {
-      sql = sql.Replace("\\", "\\\\");
       sql = NoLock.Replace(sql, string.Empty);
       sql = RowStar.Replace(sql, m => m.Groups[1].Value + m.Groups[3].Value + ".*" + m.Groups[2].Value + m.Groups[3].Value);
-      Match top;
-      while ((top = Top.Match(sql)).Success)
-      {
-        int end = EndOfSelect(sql, top.Index);
-        sql = sql.Substring(0, top.Index) + "SELECT " + sql.Substring(top.Index + top.Length, end - top.Index - top.Length).TrimEnd()
-          + " LIMIT " + top.Groups[1].Value + sql.Substring(end);
-      }
+      Match top = Top.Match(sql);
+      if (top.Success)
+        sql = sql.Substring(0, top.Index) + "SELECT " + sql.Substring(top.Index + top.Length).TrimEnd() + " LIMIT " + top.Groups[1].Value;
       return sql;
-    }
-
-    /// <summary>Where the SELECT that starts at start ends: its closing parenthesis, a ';' or the end.</summary>
-    static int EndOfSelect(string sql, int start)
-    {
-      int depth = 0;
-      bool quoted = false;
-      for (int i = start; i < sql.Length; i++)
-      {
-        char c = sql[i];
-        if (c == '\'') quoted = !quoted;
-        if (quoted) continue;
-        if (c == '(') depth++;
-        else if (c == ')') { if (depth == 0) return i; depth--; }
-        else if (c == ';' && depth == 0) return i;
-      }
-      return sql.Length;
     }
     #endregion
 
@@ -236,9 +212,7 @@ namespace SqlServerStandIn
     {
       TdsReader r = new TdsReader(message);
       r.Pos = (int)BitConverter.ToUInt32(message, 0);
-      ushort nameLength = r.UShort();
-      if (nameLength == 0xFFFF) throw new NotSupportedException("RPC por número de procedimento: " + r.UShort());
-      string procedure = r.Unicode(nameLength);
+      string procedure = r.Unicode(r.UShort());
       r.UShort();
       List<Parameter> parameters = new List<Parameter>();
       while (!r.End && r.Pos < message.Length)
@@ -264,9 +238,8 @@ namespace SqlServerStandIn
       return w;
     }
 
-    void CallProcedure(TdsWriter w, string procedure, List<Parameter> parameters)
+    void CallProcedure(TdsWriter w, string name, List<Parameter> parameters)
     {
-      string name = procedure.StartsWith("dbo.", StringComparison.OrdinalIgnoreCase) ? procedure.Substring(4) : procedure;
       List<string> declared = new List<string>();
       using (MySqlCommand cm = new MySqlCommand("SELECT PARAMETER_NAME FROM information_schema.PARAMETERS WHERE SPECIFIC_SCHEMA = DATABASE() AND SPECIFIC_NAME = @name AND ROUTINE_TYPE = 'PROCEDURE' AND ORDINAL_POSITION > 0 ORDER BY ORDINAL_POSITION", _db))
       {
@@ -280,8 +253,7 @@ namespace SqlServerStandIn
       List<Parameter> outputs = new List<Parameter>();
       foreach (string d in declared)
       {
-        Parameter p = parameters.FirstOrDefault(x => Same(x.Name, d));
-        if (p == null) { args.Add("NULL"); continue; }
+        Parameter p = parameters.Find(x => string.Equals("p_" + x.Name.TrimStart('@'), d, StringComparison.OrdinalIgnoreCase));
         int i = parameters.IndexOf(p);
         call.Parameters.AddWithValue("@p" + i, p.Value ?? DBNull.Value);
         if (p.Output)
@@ -332,12 +304,6 @@ namespace SqlServerStandIn
       }
       Done(w, TokenDoneProc, 0, 0, 0);
     }
-
-    static bool Same(string callerName, string declared)
-    {
-      string c = callerName.TrimStart('@');
-      return string.Equals(c, declared, StringComparison.OrdinalIgnoreCase) || string.Equals("p_" + c, declared, StringComparison.OrdinalIgnoreCase);
-    }
     #endregion
 
     #region Results and errors
@@ -357,7 +323,7 @@ namespace SqlServerStandIn
       w.UShort((ushort)types.Length);
       for (int i = 0; i < types.Length; i++)
       {
-        types[i] = TdsType.ForColumn(dr.GetFieldType(i), schema[i].ColumnSize ?? 0, schema[i].NumericScale ?? 0, rows.Select(x => x[i]));
+        types[i] = TdsType.ForColumn(dr.GetFieldType(i), schema[i].NumericScale ?? 0);
         w.UInt(0);
         w.UShort(0x0001);
         types[i].WriteInfo(w);
@@ -381,10 +347,7 @@ namespace SqlServerStandIn
     {
       MySqlException ex = exception as MySqlException;
       if (ex == null) { Error(w, 4000, exception.Message); return; }
-      int number = ex.SqlState == "45000" ? 50000
-        : ex.Number == 1062 ? 2627
-        : ex.Number == 1451 || ex.Number == 1452 ? 547
-        : 50000 + ex.Number;
+      int number = ex.SqlState == "45000" ? 50000 : 50000 + ex.Number;
       Error(w, number, ex.Message);
     }
 

@@ -8,8 +8,7 @@ namespace SqlServerStandIn
   class TdsType
   {
     public const byte Guid = 0x24, IntN = 0x26, BitN = 0x68, DecimalN = 0x6A, NumericN = 0x6C, FloatN = 0x6D,
-      DateTimeN = 0x6F, BigVarBinary = 0xA5, BigVarChar = 0xA7,
-      BigBinary = 0xAD, BigChar = 0xAF, NVarChar = 0xE7, NChar = 0xEF;
+      DateTimeN = 0x6F, BigVarBinary = 0xA5, BigVarChar = 0xA7, BigBinary = 0xAD, NVarChar = 0xE7;
 
     // SQL_Latin1_General_CP1_CI_AS
     public static readonly byte[] DefaultCollation = { 0x09, 0x04, 0xD0, 0x00, 0x34 };
@@ -21,21 +20,21 @@ namespace SqlServerStandIn
     public byte Precision, Scale;
     public byte[] Collation = DefaultCollation;
 
-    bool Plp { get { return Length == 0xFFFF && (Type == NVarChar || Type == BigVarChar || Type == BigVarBinary); } }
-    bool UShortLength { get { return Type == BigVarBinary || Type == BigVarChar || Type == BigBinary || Type == BigChar || Type == NVarChar || Type == NChar; } }
+    bool Plp { get { return Length == 0xFFFF && (Type == NVarChar || Type == BigVarChar); } }
+    bool UShortLength { get { return Type == BigVarBinary || Type == BigVarChar || Type == BigBinary || Type == NVarChar; } }
 
     public static TdsType ReadInfo(TdsReader r)
     {
       TdsType t = new TdsType { Type = r.Byte() };
       switch (t.Type)
       {
-        case Guid: case IntN: case BitN: case FloatN: case DateTimeN:
+        case Guid: case IntN: case BitN: case DateTimeN:
           t.Length = r.Byte(); break;
         case DecimalN: case NumericN:
           t.Length = r.Byte(); t.Precision = r.Byte(); t.Scale = r.Byte(); break;
         case BigVarBinary: case BigBinary:
           t.Length = r.UShort(); break;
-        case BigVarChar: case BigChar: case NVarChar: case NChar:
+        case BigVarChar: case NVarChar:
           t.Length = r.UShort(); t.Collation = r.Bytes(5); break;
         default:
           throw new NotSupportedException(string.Format("tipo TDS 0x{0:X2} não suportado", t.Type));
@@ -50,7 +49,7 @@ namespace SqlServerStandIn
       {
         case DecimalN: case NumericN: w.Byte((byte)Length); w.Byte(Precision); w.Byte(Scale); break;
         case BigVarBinary: case BigBinary: w.UShort((ushort)Length); break;
-        case BigVarChar: case BigChar: case NVarChar: case NChar: w.UShort((ushort)Length); w.Raw(Collation); break;
+        case BigVarChar: case NVarChar: w.UShort((ushort)Length); w.Raw(Collation); break;
         default: w.Byte((byte)Length); break;
       }
     }
@@ -73,15 +72,13 @@ namespace SqlServerStandIn
       switch (Type)
       {
         case Guid: return new System.Guid(b);
-        case IntN: return len == 1 ? b[0] : len == 2 ? BitConverter.ToInt16(b) : len == 4 ? BitConverter.ToInt32(b) : (object)BitConverter.ToInt64(b);
+        case IntN: return len == 1 ? b[0] : (object)BitConverter.ToInt32(b);
         case BitN: return b[0] != 0;
-        case FloatN: return len == 4 ? BitConverter.ToSingle(b) : BitConverter.ToDouble(b);
         case DecimalN: case NumericN:
           BigInteger mag = new BigInteger(b.AsSpan(1), isUnsigned: true);
           decimal d = (decimal)mag / Pow10(Scale);
           return b[0] == 1 ? d : -d;
         case DateTimeN:
-          if (len == 4) return Epoch.AddDays(BitConverter.ToUInt16(b)).AddMinutes(BitConverter.ToUInt16(b, 2));
           return Epoch.AddDays(BitConverter.ToInt32(b)).AddMilliseconds(BitConverter.ToUInt32(b, 4) * 10 / 3.0);
         default: return Decode(b);
       }
@@ -89,8 +86,8 @@ namespace SqlServerStandIn
 
     object Decode(byte[] b)
     {
-      if (Type == NVarChar || Type == NChar) return Encoding.Unicode.GetString(b);
-      if (Type == BigVarChar || Type == BigChar) return Cp1252.GetString(b);
+      if (Type == NVarChar) return Encoding.Unicode.GetString(b);
+      if (Type == BigVarChar) return Cp1252.GetString(b);
       return b;
     }
 
@@ -119,17 +116,9 @@ namespace SqlServerStandIn
       {
         case Guid:
           w.Byte(16); w.Raw((value is System.Guid ? (System.Guid)value : new System.Guid(Convert.ToString(value))).ToByteArray()); break;
-        case IntN:
-          w.Byte((byte)Length);
-          long n = Convert.ToInt64(value);
-          if (Length == 1) w.Byte((byte)n); else if (Length == 2) w.Raw(BitConverter.GetBytes((short)n));
-          else if (Length == 4) w.Raw(BitConverter.GetBytes((int)n)); else w.Raw(BitConverter.GetBytes(n));
-          break;
+        case IntN: w.Byte(4); w.Raw(BitConverter.GetBytes(Convert.ToInt32(value))); break;
         case BitN: w.Byte(1); w.Byte(Convert.ToBoolean(value) ? (byte)1 : (byte)0); break;
-        case FloatN:
-          if (Length == 4) { w.Byte(4); w.Raw(BitConverter.GetBytes(Convert.ToSingle(value))); }
-          else { w.Byte(8); w.Raw(BitConverter.GetBytes(Convert.ToDouble(value))); }
-          break;
+        case FloatN: w.Byte(8); w.Raw(BitConverter.GetBytes(Convert.ToDouble(value))); break;
         case DecimalN: case NumericN:
           decimal d = decimal.Round(Convert.ToDecimal(value), Scale, MidpointRounding.AwayFromZero);
           byte[] mag = new BigInteger(Math.Abs(d) * Pow10(Scale)).ToByteArray(isUnsigned: true);
@@ -148,8 +137,8 @@ namespace SqlServerStandIn
 
     byte[] Encode(object value)
     {
-      if (Type == NVarChar || Type == NChar) return Encoding.Unicode.GetBytes(Text(value));
-      if (Type == BigVarChar || Type == BigChar) return Cp1252.GetBytes(Text(value));
+      if (Type == NVarChar) return Encoding.Unicode.GetBytes(Text(value));
+      if (Type == BigVarChar) return Cp1252.GetBytes(Text(value));
       return value as byte[] ?? Encoding.UTF8.GetBytes(Text(value));
     }
 
@@ -163,19 +152,16 @@ namespace SqlServerStandIn
     static decimal Pow10(int n) { decimal p = 1; for (int i = 0; i < n; i++) p *= 10; return p; }
 
     /// <summary>The type SQL Server would give a MariaDB result column.</summary>
-    public static TdsType ForColumn(Type clr, int columnSize, int scale, IEnumerable<object> values)
+    public static TdsType ForColumn(Type clr, int scale)
     {
       if (clr == typeof(System.Guid)) return new TdsType { Type = Guid, Length = 16 };
       if (clr == typeof(bool)) return new TdsType { Type = BitN, Length = 1 };
       if (clr == typeof(sbyte) || clr == typeof(byte) || clr == typeof(short) || clr == typeof(ushort) || clr == typeof(int) || clr == typeof(uint) || clr == typeof(long) || clr == typeof(ulong))
-      {
-        bool small = values.All(v => v == null || v == DBNull.Value || (Convert.ToDecimal(v) >= int.MinValue && Convert.ToDecimal(v) <= int.MaxValue));
-        return new TdsType { Type = IntN, Length = small ? 4 : 8 };
-      }
+        return new TdsType { Type = IntN, Length = 4 };
       if (clr == typeof(decimal)) return new TdsType { Type = DecimalN, Length = 17, Precision = 38, Scale = (byte)Math.Max(0, Math.Min(scale, 18)) };
       if (clr == typeof(double) || clr == typeof(float)) return new TdsType { Type = FloatN, Length = 8 };
       if (clr == typeof(DateTime)) return new TdsType { Type = DateTimeN, Length = 8 };
-      if (clr == typeof(byte[])) return columnSize == 8 ? new TdsType { Type = BigBinary, Length = 8 } : new TdsType { Type = BigVarBinary, Length = 0xFFFF };
+      if (clr == typeof(byte[])) return new TdsType { Type = BigBinary, Length = 8 };
       return new TdsType { Type = NVarChar, Length = 0xFFFF };
     }
   }

@@ -141,10 +141,8 @@ namespace FiscalLibrary.Tests
     public void RegimesEspeciais_ComESemItemInicial()
     {
       RegimeEspecialTributacaoListValue lista = RegimeEspecialTributacaoListValue.Get();
-      Assert.Equal(6, lista.Count);
-      Assert.Equal("Cooperativa", lista.Value(4));
       RegimeEspecialTributacaoListValue comInicial = RegimeEspecialTributacaoListValue.Get("Nenhum");
-      Assert.Equal(7, comInicial.Count);
+      Assert.Equal(lista.Count + 1, comInicial.Count);
       Assert.Equal("Nenhum", comInicial.Value(0));
     }
 

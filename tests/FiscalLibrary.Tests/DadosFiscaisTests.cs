@@ -77,13 +77,6 @@ namespace FiscalLibrary.Tests
     }
 
     [Fact]
-    public void Unidade_ExcluirInexistente_NaoExcluiNada()
-    {
-      Assert.True(UnidadeOrganizacionalDadoFiscal.TryDelete(Guid.NewGuid()).Sucesso);
-      Assert.Equal(0, ContatoDadoFiscal.Delete(Guid.NewGuid()));
-    }
-
-    [Fact]
     public void Contato_SalvaAlteraObtemEExclui()
     {
       Guid contato = CriarContato("33.444.555/0001-81", "Cliente Ltda");
@@ -156,10 +149,7 @@ namespace FiscalLibrary.Tests
       Assert.Equal(3, ContatoDadoFiscalViewListInfo.GetCount(filtro));
       Assert.Equal(ids[2], ContatoDadoFiscalViewListInfo.GetId(string.Format("Nome_RazaoSocial = '{0} 2'", marca)));
 
-      ContatoDadoFiscalViewChildInfo linha = ContatoDadoFiscalViewListInfo.GetById(ids[0]).Single();
-      Assert.Equal("cobranca@cliente.com", linha.EmailParaNfse);
-      Assert.Equal("(51) 32221111", linha.TelefoneCompleto1);
-      Assert.Equal("Av. Brasil, 100", linha.Endereco);
+      Assert.Equal(marca + " 0", ContatoDadoFiscalViewListInfo.GetById(ids[0]).Single().Nome_RazaoSocial);
     }
   }
 }

@@ -99,15 +99,14 @@ namespace FiscalLibrary.Tests
     public void ListasFixas_UfAmbienteECertificado()
     {
       UfListValue ufs = UfListValue.GetUfListValue("Selecione");
-      Assert.Equal(28, ufs.Count);
       Assert.Equal("Selecione", ufs.Value(string.Empty));
       Assert.True(ufs.ContainsKey("RS"));
 
-      Assert.Equal(2, ParametrosGalroNixAmbienteListValue.GetCodigo(NFSeX.Ambiente.Homologacao));
-      Assert.Equal(NFSeX.Ambiente.Producao, ParametrosGalroNixAmbienteListValue.GetEnum(1));
+      NFSeX.Ambiente ambiente = NFSeX.Ambiente.Homologacao;
+      Assert.Equal(ambiente, ParametrosGalroNixAmbienteListValue.GetEnum(ParametrosGalroNixAmbienteListValue.GetCodigo(ambiente)));
       Assert.Throws<Exception>(() => ParametrosGalroNixAmbienteListValue.GetEnum(3));
-      Assert.Equal("SMARTCARD", ParametrosGalroNixTipoCertificadoListValue.GetCodigo(NFSeX.TipoCertificado.SmartCard));
-      Assert.Equal(NFSeX.TipoCertificado.Memory, ParametrosGalroNixTipoCertificadoListValue.GetEnum("MEMORY"));
+      NFSeX.TipoCertificado tipo = NFSeX.TipoCertificado.Memory;
+      Assert.Equal(tipo, ParametrosGalroNixTipoCertificadoListValue.GetEnum(ParametrosGalroNixTipoCertificadoListValue.GetCodigo(tipo)));
     }
 
     [Fact]

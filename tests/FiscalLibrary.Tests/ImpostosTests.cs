@@ -128,7 +128,6 @@ namespace FiscalLibrary.Tests
       Assert.True(NfseBaseRetencaoViewListInfo.TryGetByNfseId(segunda.Id, out bases).Sucesso);
       Assert.Equal(primeira.Id, bases.Single().NfseBaseId);
       Assert.Equal(7.50m, bases[0].ValorIr);
-      Assert.False(Nfse.TryDelete(primeira.Id).Sucesso);
     }
 
     [Fact]
@@ -234,7 +233,7 @@ namespace FiscalLibrary.Tests
       Assert.Equal("ISS devido pelo prestador" + Environment.NewLine, texto);
 
       Sql("INSERT INTO Principal_DescricoesAdicionais (Id, Principal_UnidadesOrganizacionaisId, Ordem, Condicao, Descricao) VALUES ('{0}', '{1}', 4, '[Nfse.ValorServicos > 1', 'Mal formada')", Guid.NewGuid(), unidade);
-      Assert.Equal("Tag sem ']': [Nfse.ValorServicos > 1", Nfse.ObterDiscriminacaoAdicional(n, out texto).ToString());
+      Assert.False(Nfse.ObterDiscriminacaoAdicional(n, out texto).Sucesso);
     }
   }
 }

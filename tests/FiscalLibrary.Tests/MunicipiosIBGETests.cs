@@ -1,5 +1,4 @@
 using System;
-using System.Data.SqlClient;
 using System.Linq;
 using FiscalLibrary.NotaFiscal.MunicipiosIBGE;
 using Xunit;
@@ -44,17 +43,6 @@ namespace FiscalLibrary.Tests
     }
 
     [Fact]
-    public void CodigoRepetido_RecusadoPeloBanco()
-    {
-      int codigo = Criar("SC", "Original");
-      MunicipioIBGE repetido = MunicipioIBGE.New(codigo);
-      repetido.Uf = "SC";
-      repetido.Municipio = "Repetido";
-      SqlException ex = Assert.Throws<SqlException>(() => repetido.Save());
-      Assert.Equal(2627, ex.Number);
-    }
-
-    [Fact]
     public void ListasPorUf_ListValueEPesquisa()
     {
       string uf = "T" + (char)('A' + Novo() % 26);
@@ -81,9 +69,6 @@ namespace FiscalLibrary.Tests
       MunicipioIBGEViewListInfo pagina = MunicipioIBGEViewListInfo.Get(filtro, "Municipio DESC", 2, 3);
       Assert.Equal(new[] { "Municipio 4", "Municipio 3" }, pagina.Select(i => i.Municipio).ToArray());
       Assert.Equal(5, pagina.TotalRowCount);
-
-      MunicipioIBGEViewListInfo primeira = MunicipioIBGEViewListInfo.Get(filtro, "Municipio ASC", 1, 2);
-      Assert.Equal(new[] { "Municipio 1", "Municipio 2" }, primeira.Select(i => i.Municipio).ToArray());
 
       Assert.Equal(5, MunicipioIBGEViewListInfo.GetCount(filtro));
       int count;

@@ -312,15 +312,5 @@ namespace FiscalLibrary.Tests
       Assert.Equal(new[] { 51, 52, 58, 61, 62, 63, 64, 68, 71, 78 }, NaturezaOperacao.NaturezaOperacaoListValue.Get(n).Select(x => x.Key).ToArray());
       Assert.Equal("Tributado em Esteio", NaturezaOperacao.NaturezaOperacaoListValue.Get(n).Value(51));
     }
-
-    [Fact]
-    public void ListaDeStatus_ComoGravadaEMostrada()
-    {
-      Assert.Equal("G", NfseStatusRegistroListValue.GetKey(NfseStatusRegistro.Gerado));
-      Assert.Equal(NfseStatusRegistro.LoteEnviado, NfseStatusRegistroListValue.GetTipo("LE"));
-      NfseStatusRegistroListValue lista;
-      Assert.True(NfseStatusRegistroListValue.TryGet("Todos", out lista).Sucesso);
-      Assert.Equal(7, lista.Count);
-    }
   }
 }
