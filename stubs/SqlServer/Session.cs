@@ -193,9 +193,11 @@ namespace SqlServerStandIn
     static readonly Regex RowStar = new Regex(@"(\bAS\s+Row\s*,\s*)\*(\s+FROM\s+)([\w.]+)", RegexOptions.IgnoreCase);
 
     /// <summary>The T-SQL that FiscalLibrary sends, in MariaDB's dialect: WITH (NOLOCK), ", *" after ROW_NUMBER,
-    /// and the TOP n that starts its statements (also around a sub-select) as a LIMIT n at their end.</summary>
+    /// the TOP n that starts its statements (also around a sub-select) as a LIMIT n at their end,
+    /// and a backslash, which is no escape in T-SQL.</summary>
     public static string Rewrite(string sql)
     {
+      sql = sql.Replace("\\", "\\\\");
       sql = NoLock.Replace(sql, string.Empty);
       sql = RowStar.Replace(sql, m => m.Groups[1].Value + m.Groups[3].Value + ".*" + m.Groups[2].Value + m.Groups[3].Value);
       Match top = Top.Match(sql);

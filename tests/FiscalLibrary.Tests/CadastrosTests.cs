@@ -163,7 +163,7 @@ namespace FiscalLibrary.Tests
       Assert.Equal("certificado.pfx", lido.NomeCertificado);
       Assert.Equal(@"D:\GalroNix\Esquemas\", lido.DiretorioEsquemas);
       Assert.Equal(@"D:\GalroNix\Templates\Impressao\Brasoes\PassoFundo.jpg", lido.BrasaoCidade);
-      Assert.Equal(1, ParametrosGalroNixViewListInfo.GetCount(string.Format("UnidadeOrganizacionalId = '{0}'", unidade)));
+      Assert.Equal(1, ParametrosGalroNixViewListInfo.GetCount(string.Format(@"UnidadeOrganizacionalId = '{0}' AND DiretorioPadrao = 'D:\GalroNix'", unidade)));
 
       Assert.True(ParametrosGalroNix.TryDelete(p.Id).Sucesso);
       Assert.False(ParametrosGalroNix.TryGet(p.Id, out lido).Sucesso);
