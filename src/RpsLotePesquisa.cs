@@ -167,7 +167,7 @@ namespace FiscalLibrary.NotaFiscal.Lotes
 
         public DateTime? GeradoDataHoraDe_Edit
         {
-            get { return (string.IsNullOrEmpty(_geradoDataHoraDe) ? (DateTime?)null : DateTime.Parse(_geradoDataHoraDe)); }
+            get { DateTime data; return (DateTime.TryParse(_geradoDataHoraDe, out data) ? data : (DateTime?)null); }
             set
             {
                 if (!value.HasValue)
@@ -176,7 +176,7 @@ namespace FiscalLibrary.NotaFiscal.Lotes
                 }
                 else
                 {
-                    this.GeradoDataHoraDe = value.Value.ToString("dd/MM/yyyy");
+                    this.GeradoDataHoraDe = value.Value.ToShortDateString();
                 }
             }
         }
@@ -200,7 +200,7 @@ namespace FiscalLibrary.NotaFiscal.Lotes
 
         public DateTime? GeradoDataHoraAte_Edit
         {
-            get { return (string.IsNullOrEmpty(_geradoDataHoraAte) ? (DateTime?)null : DateTime.Parse(_geradoDataHoraAte)); }
+            get { DateTime data; return (DateTime.TryParse(_geradoDataHoraAte, out data) ? data : (DateTime?)null); }
             set
             {
                 if (!value.HasValue)
@@ -209,7 +209,7 @@ namespace FiscalLibrary.NotaFiscal.Lotes
                 }
                 else
                 {
-                    this.GeradoDataHoraAte = value.Value.ToString("dd/MM/yyyy");
+                    this.GeradoDataHoraAte = value.Value.ToShortDateString();
                 }
             }
         }

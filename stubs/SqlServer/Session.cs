@@ -161,6 +161,13 @@ namespace SqlServerStandIn
       r.Pos = (int)BitConverter.ToUInt32(message, 0);
       string sql = Rewrite(r.Unicode((message.Length - r.Pos) / 2));
       TdsWriter w = new TdsWriter();
+      if (RowNumberUnordered.IsMatch(sql))
+      {
+        // SQL Server refuses what MariaDB takes: a ROW_NUMBER with no ORDER BY in its OVER clause.
+        Error(w, 4112, "The function 'ROW_NUMBER' must have an OVER clause with ORDER BY.");
+        Done(w, TokenDone, DoneError, 0, 0);
+        return w;
+      }
       try
       {
         using (MySqlCommand cm = new MySqlCommand(sql, _db))
@@ -190,6 +197,7 @@ namespace SqlServerStandIn
 
     static readonly Regex Top = new Regex(@"\bSELECT\s+TOP\s+\(?\s*(\d+)\s*\)?\s+", RegexOptions.IgnoreCase);
     static readonly Regex NoLock = new Regex(@"\s*WITH\s*\(\s*NOLOCK\s*\)", RegexOptions.IgnoreCase);
+    static readonly Regex RowNumberUnordered = new Regex(@"\bROW_NUMBER\s*\(\s*\)\s*OVER\s*\(\s*\)", RegexOptions.IgnoreCase);
     static readonly Regex RowStar = new Regex(@"(\bAS\s+Row\s*,\s*)\*(\s+FROM\s+)([\w.]+)", RegexOptions.IgnoreCase);
 
     /// <summary>The T-SQL that FiscalLibrary sends, in MariaDB's dialect: WITH (NOLOCK), ", *" after ROW_NUMBER,

@@ -39,6 +39,7 @@ namespace FiscalLibrary.Tests
       pesquisa.UnidadeOrganizacionalId = unidade;
       NfseSerieViewListInfo pagina = NfseSerieViewListInfo.Get(pesquisa.GetFilter(), "NomeSerie DESC", 1, 1);
       Assert.Equal("B", pagina.Single().NomeSerie);
+      Assert.Single(NfseSerieViewListInfo.Get(pesquisa.GetFilter(), string.Empty, 2, 2));
       Assert.Equal(2, NfseSerieViewListInfo.GetCount(pesquisa.GetFilter()));
       NfseSerieViewListInfo daUnidade;
       Assert.True(NfseSerieViewListInfo.TryGetByUnidadeOrganizacional(unidade, out daUnidade).Sucesso);
@@ -92,6 +93,7 @@ namespace FiscalLibrary.Tests
       Assert.Equal("ABC-123", lista.Single().CodigoVerificacao);
       Assert.Equal(15, RpsCodigoVerificacaoViewList.GetRpsNumero(string.Format("RpsSerieId = '{0}'", serie)));
       Assert.Equal(1, RpsCodigoVerificacaoViewList.GetCount(string.Format("RpsSerieId = '{0}'", serie)));
+      Assert.Empty(RpsCodigoVerificacaoViewList.Get(string.Format("RpsSerieId = '{0}'", serie), string.Empty, 2, 3));
       Assert.Equal("ABC-123", lista.FindBy(15).CodigoVerificacao);
       Assert.Throws<ArgumentException>(() => lista.FindBy(16));
 
@@ -164,6 +166,7 @@ namespace FiscalLibrary.Tests
       Assert.Equal(@"D:\GalroNix\Esquemas\", lido.DiretorioEsquemas);
       Assert.Equal(@"D:\GalroNix\Templates\Impressao\Brasoes\PassoFundo.jpg", lido.BrasaoCidade);
       Assert.Equal(1, ParametrosGalroNixViewListInfo.GetCount(string.Format(@"UnidadeOrganizacionalId = '{0}' AND DiretorioPadrao = 'D:\GalroNix'", unidade)));
+      Assert.Empty(ParametrosGalroNixViewListInfo.Get(string.Format("UnidadeOrganizacionalId = '{0}'", unidade), string.Empty, 2, 3));
 
       Assert.True(ParametrosGalroNix.TryDelete(p.Id).Sucesso);
       Assert.False(ParametrosGalroNix.TryGet(p.Id, out lido).Sucesso);

@@ -39,6 +39,8 @@ namespace FiscalLibrary.Tests
 
       Assert.True(UnidadeOrganizacionalDadoFiscal.TryGet(unidade, out d).Sucesso);
       Assert.Equal(PadraoNfseMunicipio.PadraoMunicipio.PadraoAbrasf, d.PadraoMunicipio);
+      Assert.True(d.EmpresaPodeEmitirRPS);
+      d.PadraoNfse = "Otimiza";
       Assert.False(d.EmpresaPodeEmitirRPS);
 
       UnidadeOrganizacionalDadoFiscalViewListInfo lista;
@@ -146,6 +148,7 @@ namespace FiscalLibrary.Tests
       ContatoDadoFiscalViewListInfo pagina = ContatoDadoFiscalViewListInfo.Get(filtro, "Nome_RazaoSocial DESC", 2, 3);
       Assert.Equal(new[] { marca + " 1", marca + " 0" }, pagina.Select(x => x.Nome_RazaoSocial).ToArray());
       Assert.Equal(3, pagina.TotalRowCount);
+      Assert.Equal(2, ContatoDadoFiscalViewListInfo.Get(filtro, string.Empty, 2, 3).Count);
       Assert.Equal(3, ContatoDadoFiscalViewListInfo.GetCount(filtro));
       Assert.Equal(ids[2], ContatoDadoFiscalViewListInfo.GetId(string.Format("Nome_RazaoSocial = '{0} 2'", marca)));
 

@@ -64,6 +64,9 @@ namespace FiscalLibrary.Tests
 
       Assert.Equal(string.Format("GeradoDataHora >= '2026-03-10T00:00:00' AND GeradoDataHora < '2026-03-11T00:00:00' AND StatusRegistro LIKE 'E' AND UnidadeOrganizacionalId = '{0}' AND NomeFantasia LIKE '%O''Brien%'", unidade),
                    p.GetFilter());
+
+      p.GeradoDataHoraAte = "10/0";
+      Assert.Equal("10/0", p.GeradoDataHoraAte);
     }
 
     [Fact]

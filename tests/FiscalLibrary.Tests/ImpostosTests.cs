@@ -73,6 +73,10 @@ namespace FiscalLibrary.Tests
       Assert.Equal(TipoCadastroEnum.CPF, n.TomadorTipoCadastro);
       Assert.Equal(0m, n.ValorIr + n.ValorPis + n.ValorCofins + n.ValorCsll);
       Assert.Equal(1000m, n.ValorLiquidoNfse);
+
+      n.TomadorCpfCnpj = cpf.Substring(0, 7);
+      Assert.Equal(TipoCadastroEnum.NA, n.TomadorTipoCadastro);
+      Assert.Equal(1000m, n.ValorLiquidoNfse);
     }
 
     [Fact]
@@ -128,6 +132,7 @@ namespace FiscalLibrary.Tests
       Assert.True(NfseBaseRetencaoViewListInfo.TryGetByNfseId(segunda.Id, out bases).Sucesso);
       Assert.Equal(primeira.Id, bases.Single().NfseBaseId);
       Assert.Equal(7.50m, bases[0].ValorIr);
+      Assert.Empty(NfseBaseRetencaoViewListInfo.Get(string.Format("NfseId = '{0}'", segunda.Id), string.Empty, 2, 3));
     }
 
     [Fact]

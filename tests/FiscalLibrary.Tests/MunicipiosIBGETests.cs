@@ -55,6 +55,7 @@ namespace FiscalLibrary.Tests
 
       Assert.Equal(new[] { "Cidade A", "Cidade B", "Vila C" }, MunicipioIBGEViewListInfo.GetByUf(uf).Select(i => i.Municipio).ToArray());
       Assert.Equal(new[] { "Cidade A", "Cidade B" }, MunicipioIBGEViewListInfo.GetPesquisaMunicipioByUf(uf, "Cidade").Select(i => i.Municipio).ToArray());
+      Assert.Empty(MunicipioIBGEViewListInfo.GetPesquisaMunicipioByUf(uf + "'", "Cidade"));
     }
 
     [Fact]
@@ -69,6 +70,7 @@ namespace FiscalLibrary.Tests
       MunicipioIBGEViewListInfo pagina = MunicipioIBGEViewListInfo.Get(filtro, "Municipio DESC", 2, 3);
       Assert.Equal(new[] { "Municipio 4", "Municipio 3" }, pagina.Select(i => i.Municipio).ToArray());
       Assert.Equal(5, pagina.TotalRowCount);
+      Assert.Equal(2, MunicipioIBGEViewListInfo.Get(filtro, string.Empty, 2, 3).Count);
 
       Assert.Equal(5, MunicipioIBGEViewListInfo.GetCount(filtro));
       int count;
@@ -85,6 +87,11 @@ namespace FiscalLibrary.Tests
       m.Delete();
       m.Save();
       Assert.False(MunicipioIBGE.Get(sai).HasData);
+      Assert.True(MunicipioIBGE.Get(fica).HasData);
+
+      MunicipioIBGE semRegistro = MunicipioIBGE.Get(1);
+      semRegistro.Delete();
+      semRegistro.Save();
       Assert.True(MunicipioIBGE.Get(fica).HasData);
     }
 

@@ -182,6 +182,10 @@ namespace FiscalLibrary.Tests
       NfseViewListInfo pagina = NfseViewListInfo.Get(filtro + " AND UnidadeOrganizacionalId = '" + unidade + "'", "RpsNumero", 2, 3, false);
       Assert.Equal(new[] { 2, 3 }, pagina.Select(x => x.RpsNumero).ToArray());
       Assert.Equal(3, pagina.TotalRowCount);
+      pagina = NfseViewListInfo.Get(filtro, "ValorServicos", 1, 2, false);
+      Assert.Equal(new[] { 100m, 200m }, pagina.Select(x => x.ValorServicos).ToArray());
+      Assert.Equal(3, pagina.TotalRowCount);
+      Assert.Equal(3, NfseViewListInfo.Get(filtro, string.Empty, 2, 4, true).Count);
       Assert.Equal(4, NfseViewListInfo.GetCount(filtro));
       Assert.Equal(daOutra.Id, NfseViewListInfo.GetId(filtro + " AND ValorServicos = 50"));
       Assert.Equal(4, NfseViewListInfo.Get(filtro, true).Count);

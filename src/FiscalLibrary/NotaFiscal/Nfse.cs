@@ -3506,7 +3506,7 @@ namespace FiscalLibrary.NotaFiscal
 
 			// Retenção de Imposto por CNPJ + Item Lista Serviço
 			// Todas as retenções de IRRF / PCC devem passar para travar as retenções de Itens que não sofrem retenção de imposto.
-			if (this.TomadorTipoCadastro != TipoCadastroEnum.CPF)
+			if (this.TomadorTipoCadastro == TipoCadastroEnum.CNPJ)
 			{
 				// Comparar somente os primeiros 10 (prestador CNPJ + contratante CNPJ. Visto que as franquias geram seus serviços no CNPJ Raiz.
 				string tomadorCpfCnpj = _tomadorCpfCnpj.Substring(0, 10);
@@ -3739,10 +3739,10 @@ namespace FiscalLibrary.NotaFiscal
             {
                 foreach(var info in _nfseBaseRetencaoViewListInfo)
                 {
-                    if (!auxBaseNfse.ToString().Contains(string.Format("{0}, ", info.BaseNfseNumero)))
+                    if (!(", " + auxBaseNfse.ToString()).Contains(string.Format(", {0}, ", info.BaseNfseNumero)))
                         auxBaseNfse.Append(string.Format("{0}, ", info.BaseNfseNumero));
 
-                    if (!auxBaseRps.ToString().Contains(string.Format("{0}, ", info.BaseRpsNumero)))
+                    if (!(", " + auxBaseRps.ToString()).Contains(string.Format(", {0}, ", info.BaseRpsNumero)))
                         auxBaseRps.Append(string.Format("{0}, ", info.BaseRpsNumero));
                 }
 

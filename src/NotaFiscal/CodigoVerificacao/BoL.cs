@@ -145,7 +145,7 @@ namespace FiscalLibrary.NotaFiscal.CodigoVerificacao
                 if (criteria.RowStart == 1)
                     commandText = string.Format("SELECT TOP {0} * FROM dbo.Fiscal_RpsCodigoVerificacao_View WITH (NOLOCK) {1}{2}", criteria.RowEnd, filter, sortOrder);
                 else
-                    commandText = string.Format("SELECT TOP {3} * FROM (SELECT ROW_NUMBER() OVER ({0}) AS Row, * FROM dbo.Fiscal_RpsCodigoVerificacao_View WITH (NOLOCK) {1}) as Result WHERE Row >= {2} AND Row <= {3}", sortOrder, filter, criteria.RowStart, criteria.RowEnd);
+                    commandText = string.Format("SELECT TOP {3} * FROM (SELECT ROW_NUMBER() OVER ({0}) AS Row, * FROM dbo.Fiscal_RpsCodigoVerificacao_View WITH (NOLOCK) {1}) as Result WHERE Row >= {2} AND Row <= {3} ORDER BY Row", (sortOrder != string.Empty ? sortOrder : " ORDER BY (SELECT NULL)"), filter, criteria.RowStart, criteria.RowEnd);
             else
                 commandText = string.Format("SELECT * FROM dbo.Fiscal_RpsCodigoVerificacao_View WITH (NOLOCK) {0}{1}", filter, sortOrder);
 
@@ -165,7 +165,7 @@ namespace FiscalLibrary.NotaFiscal.CodigoVerificacao
 
                 _totalRowCount = this.Count;
 
-                if (criteria.RowStart > 0 && criteria.RowEnd > 0 && criteria.RowStart != criteria.RowEnd)
+                if (criteria.RowStart > 0 && criteria.RowEnd > 0)
                     if (criteria.RowEnd - criteria.RowStart + 1 == this.Count)
                     {
                         if (criteria.RetrieveTotalRowCount)

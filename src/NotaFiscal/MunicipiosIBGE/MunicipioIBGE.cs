@@ -76,7 +76,9 @@ namespace FiscalLibrary.NotaFiscal.MunicipiosIBGE {
     #region Clear
     public static void Clear()
     {
-      DataPortal.Delete(new Criteria(0));
+      Criteria criteria = new Criteria(0);
+      criteria.Todos = true;
+      DataPortal.Delete(criteria);
     }
     #endregion
 
@@ -87,6 +89,7 @@ namespace FiscalLibrary.NotaFiscal.MunicipiosIBGE {
         public int Codigo;
         public string Uf = string.Empty;
         public string Municipio = string.Empty;
+        public bool Todos;
 
         public Criteria(int codigo)
         {              
@@ -236,8 +239,8 @@ namespace FiscalLibrary.NotaFiscal.MunicipiosIBGE {
     private void ExecuteDelete(OtmSqlConnection cn, Criteria criteria) {
       using (OtmSqlCommand cm = cn.CreateCommand()) {
         cm.CommandType = System.Data.CommandType.StoredProcedure;
-        cm.CommandText = criteria.Codigo == 0 ? "Fiscal_MunicipioIBGE_DeleteAll" : "Fiscal_MunicipioIBGE_Delete";
-        if (criteria.Codigo != 0) cm.Parameters.AddWithValue("@Codigo", criteria.Codigo);
+        cm.CommandText = criteria.Todos ? "Fiscal_MunicipioIBGE_DeleteAll" : "Fiscal_MunicipioIBGE_Delete";
+        if (!criteria.Todos) cm.Parameters.AddWithValue("@Codigo", criteria.Codigo);
         cm.ExecuteNonQuery();
       }
     }

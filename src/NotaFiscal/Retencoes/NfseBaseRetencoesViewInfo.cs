@@ -359,7 +359,7 @@ namespace FiscalLibrary.NotaFiscal.Retencoes
                 }
                 else
                 {
-                    sqlCommandText = string.Format("SELECT TOP {3} * FROM (SELECT ROW_NUMBER() OVER ({0}) AS Row, * FROM dbo.Fiscal_BaseRetencoes_View WITH (NOLOCK) {1}) as Result WHERE Row >= {2} AND Row <= {3}", sqlOrderByClause, sqlWhereClause, criteria.RowStart, criteria.RowEnd);
+                    sqlCommandText = string.Format("SELECT TOP {3} * FROM (SELECT ROW_NUMBER() OVER ({0}) AS Row, * FROM dbo.Fiscal_BaseRetencoes_View WITH (NOLOCK) {1}) as Result WHERE Row >= {2} AND Row <= {3} ORDER BY Row", (sqlOrderByClause != string.Empty ? sqlOrderByClause : " ORDER BY (SELECT NULL)"), sqlWhereClause, criteria.RowStart, criteria.RowEnd);
                 }
             }
             else
@@ -381,7 +381,7 @@ namespace FiscalLibrary.NotaFiscal.Retencoes
             }
 
             _totalRowCount = this.Count;
-            if (criteria.RowStart > 0 && criteria.RowEnd > 0 && criteria.RowStart != criteria.RowEnd)
+            if (criteria.RowStart > 0 && criteria.RowEnd > 0)
             {
                 if (((criteria.RowEnd - criteria.RowStart) + 1) == this.Count)
                 {

@@ -214,8 +214,8 @@ namespace FiscalLibrary.NotaFiscal.ParametrosGalroNix
 				else
 				{
 					commandText = string.Format(
-						"SELECT TOP {3} * FROM (SELECT ROW_NUMBER() OVER ({0}) AS Row, * FROM dbo.Fiscal_ParametrosGalroNix_View WITH (NOLOCK) {1}) as Result WHERE Row >= {2} AND Row <= {3}",
-						orderFilter, whereFilter, criteria.RowStart, criteria.RowEnd);
+						"SELECT TOP {3} * FROM (SELECT ROW_NUMBER() OVER ({0}) AS Row, * FROM dbo.Fiscal_ParametrosGalroNix_View WITH (NOLOCK) {1}) as Result WHERE Row >= {2} AND Row <= {3} ORDER BY Row",
+						(orderFilter != string.Empty ? orderFilter : " ORDER BY (SELECT NULL)"), whereFilter, criteria.RowStart, criteria.RowEnd);
 				}
 			}
 			else
@@ -238,7 +238,7 @@ namespace FiscalLibrary.NotaFiscal.ParametrosGalroNix
 			}
 
 			_totalRowCount = this.Count;
-			if (criteria.RowStart > 0 && criteria.RowEnd > 0 && criteria.RowStart != criteria.RowEnd)
+			if (criteria.RowStart > 0 && criteria.RowEnd > 0)
 			{
 				if ((criteria.RowEnd - criteria.RowStart + 1) == this.Count)
 				{

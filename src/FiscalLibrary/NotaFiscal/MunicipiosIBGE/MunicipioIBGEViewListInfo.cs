@@ -26,7 +26,7 @@ namespace FiscalLibrary.NotaFiscal.MunicipiosIBGE
 
         public static MunicipioIBGEViewListInfo GetPesquisaMunicipioByUf(string uf, string municipio)
         {
-            return Get(string.Format(" Uf = '{0}' AND Municipio LIKE '%{1}%' ", uf, FilterParser.Parse(municipio)), " Municipio ASC ");
+            return Get(string.Format(" Uf = '{0}' AND Municipio LIKE '%{1}%' ", FilterParser.Parse(uf), FilterParser.Parse(municipio)), " Municipio ASC ");
         }
         
         public static MunicipioIBGEViewListInfo Get()
@@ -197,8 +197,8 @@ namespace FiscalLibrary.NotaFiscal.MunicipiosIBGE
                        "SELECT TOP {3} * " +
                        "FROM (SELECT ROW_NUMBER() OVER ({0}) AS Row, * " +
                        "FROM dbo.Fiscal_MunicipiosIBGEView{1}) as Result " +
-                       "WHERE Row >= {2} AND Row <= {3}"
-                    , sortOrder
+                       "WHERE Row >= {2} AND Row <= {3} ORDER BY Row"
+                    , (sortOrder != string.Empty ? sortOrder : " ORDER BY (SELECT NULL)")
                     , filter
                     , criteria.RowStart
                     , criteria.RowEnd);
@@ -226,7 +226,7 @@ namespace FiscalLibrary.NotaFiscal.MunicipiosIBGE
             }
 
             _totalRowCount = Count;
-            if (criteria.RowStart > 0 && criteria.RowEnd > 0 && criteria.RowStart != criteria.RowEnd)
+            if (criteria.RowStart > 0 && criteria.RowEnd > 0)
             {
                 if (criteria.RowEnd - criteria.RowStart + 1 == Count)
                 {

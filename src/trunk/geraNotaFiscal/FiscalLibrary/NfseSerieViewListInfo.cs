@@ -238,8 +238,8 @@ namespace FiscalLibrary.NotaFiscal.Series
                 }
                 else
                 {
-                    sqlText = String.Format("SELECT TOP {3} * FROM (SELECT ROW_NUMBER() OVER ({0}) AS Row, * FROM dbo.Fiscal_Series_View WITH (NOLOCK) {1}) as Result WHERE Row >= {2} AND Row <= {3}",
-                        sqlOrder, sqlWhere, criteria.RowStart, criteria.RowEnd);
+                    sqlText = String.Format("SELECT TOP {3} * FROM (SELECT ROW_NUMBER() OVER ({0}) AS Row, * FROM dbo.Fiscal_Series_View WITH (NOLOCK) {1}) as Result WHERE Row >= {2} AND Row <= {3} ORDER BY Row",
+                        (sqlOrder != string.Empty ? sqlOrder : " ORDER BY (SELECT NULL)"), sqlWhere, criteria.RowStart, criteria.RowEnd);
                 }
             }
             else
@@ -264,7 +264,7 @@ namespace FiscalLibrary.NotaFiscal.Series
 
             this._totalRowCount = this.Count;
 
-            if (criteria.RowStart > 0 && criteria.RowEnd > 0 && criteria.RowStart != criteria.RowEnd)
+            if (criteria.RowStart > 0 && criteria.RowEnd > 0)
             {
                 if ((criteria.RowEnd - criteria.RowStart + 1) == this.Count)
                 {

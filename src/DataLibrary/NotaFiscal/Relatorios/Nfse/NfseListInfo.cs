@@ -303,7 +303,7 @@ namespace FiscalLibrary.NotaFiscal.Relatorios.Nfse
       if (criteria.RowEnd > 0)
       {
         sqlText = string.Format(
-          "SELECT TOP {3} * FROM (SELECT ROW_NUMBER() OVER ({0}) AS Row, * FROM dbo.Fiscal_Nfse_Relatorio_View{1}) as Result WHERE Row >= {2} AND Row <= {3}",
+          "SELECT TOP {3} * FROM (SELECT ROW_NUMBER() OVER ({0}) AS Row, * FROM dbo.Fiscal_Nfse_Relatorio_View{1}) as Result WHERE Row >= {2} AND Row <= {3} ORDER BY Row",
           sqlOrderText, sqlWhereText, criteria.RowStart, criteria.RowEnd
         );
       }
@@ -332,7 +332,7 @@ namespace FiscalLibrary.NotaFiscal.Relatorios.Nfse
       // Retorna o valor total dos registros
       _totalRowCount = this.Count;
 
-      if (criteria.RowStart > 0 && criteria.RowEnd > 0 && criteria.RowStart != criteria.RowEnd)
+      if (criteria.RowStart > 0 && criteria.RowEnd > 0)
       {
         if ((criteria.RowEnd - criteria.RowStart + 1) == this.Count)
         {

@@ -132,7 +132,7 @@ namespace FiscalLibrary.NotaFiscal.Lotes
 
             if (criteria.RowEnd > 0)
             {
-                selectSql = string.Format("SELECT TOP {3} * FROM (SELECT ROW_NUMBER() OVER ({0}) AS Row, * FROM dbo.Fiscal_RpsLotes_View{1}) as Result WHERE Row >= {2} AND Row <= {3}",
+                selectSql = string.Format("SELECT TOP {3} * FROM (SELECT ROW_NUMBER() OVER ({0}) AS Row, * FROM dbo.Fiscal_RpsLotes_View{1}) as Result WHERE Row >= {2} AND Row <= {3} ORDER BY Row",
                         sortOrder, filter, criteria.RowStart, criteria.RowEnd);
             }
             else
@@ -151,7 +151,7 @@ namespace FiscalLibrary.NotaFiscal.Lotes
             }
 
             _totalRowCount = this.Count;
-            if (criteria.RowStart > 0 && criteria.RowEnd > 0 && criteria.RowStart != criteria.RowEnd)
+            if (criteria.RowStart > 0 && criteria.RowEnd > 0)
             {
                 if (((criteria.RowEnd - criteria.RowStart) + 1) == this.Count)
                 {

@@ -1095,7 +1095,7 @@ namespace FiscalLibrary.UnidadesOrganizacionaisDadosFiscais
 		{
 			get
 			{
-				if (PadraoNfse == "Otimiza" && MunicipioCodigoIBGE == 3106200 || MunicipioCodigoIBGE == 3557105)
+				if (PadraoNfse == "Otimiza" && (MunicipioCodigoIBGE == 3106200 || MunicipioCodigoIBGE == 3557105))
 				{
 					return false;
 				}

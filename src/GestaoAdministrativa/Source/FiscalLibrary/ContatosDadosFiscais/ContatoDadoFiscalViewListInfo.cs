@@ -164,8 +164,8 @@ namespace FiscalLibrary.ContatosDadosFiscais
 				}
 				else
 				{
-					strSql = string.Format("SELECT TOP {3} * FROM (SELECT ROW_NUMBER() OVER ({0}) AS Row, * FROM dbo.Financeiro_ContatosDadosFiscais_View WITH (NOLOCK) {1}) as Result WHERE Row >= {2} AND Row <= {3}" 
-									, strSortOrder 
+					strSql = string.Format("SELECT TOP {3} * FROM (SELECT ROW_NUMBER() OVER ({0}) AS Row, * FROM dbo.Financeiro_ContatosDadosFiscais_View WITH (NOLOCK) {1}) as Result WHERE Row >= {2} AND Row <= {3} ORDER BY Row" 
+									, (strSortOrder != string.Empty ? strSortOrder : " ORDER BY (SELECT NULL)") 
 									, strFilter 
 									, criteria.RowStart 
 									, criteria.RowEnd);
@@ -194,7 +194,7 @@ namespace FiscalLibrary.ContatosDadosFiscais
             _totalRowCount = this.Count;
             
             // Correção do Total de Registros
-            if (criteria.RowStart > 0 && criteria.RowEnd > 0 && criteria.RowStart != criteria.RowEnd)
+            if (criteria.RowStart > 0 && criteria.RowEnd > 0)
             {
                 if ((criteria.RowEnd - criteria.RowStart + 1) == this.Count)
                 {

@@ -109,6 +109,11 @@ namespace FiscalLibrary.NotaFiscal
 
 		private void ExecuteFetch(OtmSqlConnection cn, FilterCriteria criteria)
 		{
+			if (criteria.RowEnd > 0 && !criteria.VerTodosLancamentos)
+			{
+				criteria.Filter = FiltrarUnidadesDoUsuario(cn, criteria.Filter);
+			}
+
 			string filtro = string.Empty;
 
 			if (criteria.Filter != string.Empty)
@@ -131,8 +136,8 @@ namespace FiscalLibrary.NotaFiscal
                 }
                 else
                 {
-				    comandoSql = string.Format(@"SELECT TOP {3} * FROM (SELECT ROW_NUMBER() OVER ({0}) AS Row, * FROM Fiscal_NFSE_View{1}) as Result WHERE Row >= {2} AND Row <= {3}",
-						                              sortOrder, filtro, criteria.RowStart, criteria.RowEnd);
+				    comandoSql = string.Format(@"SELECT TOP {3} * FROM (SELECT ROW_NUMBER() OVER ({0}) AS Row, * FROM Fiscal_NFSE_View{1}) as Result WHERE Row >= {2} AND Row <= {3} ORDER BY Row",
+						                              (sortOrder != string.Empty ? sortOrder : " ORDER BY (SELECT NULL)"), filtro, criteria.RowStart, criteria.RowEnd);
                 }
             }
 			else
@@ -158,7 +163,7 @@ namespace FiscalLibrary.NotaFiscal
 			}
 
 			_totalRowCount = this.Count;
-			if (criteria.RowStart > 0 && criteria.RowEnd > 0 && (criteria.RowStart != criteria.RowEnd))
+			if (criteria.RowStart > 0 && criteria.RowEnd > 0)
 			{
 				if ((criteria.RowEnd - criteria.RowStart + 1) == this.Count)
 				{
@@ -170,6 +175,31 @@ namespace FiscalLibrary.NotaFiscal
 					_totalRowCount = this.Count + criteria.RowStart - 1;
 				}
 			}
+		}
+
+		/// <summary>
+		/// Acrescenta ao filtro as unidades que o usuário pode ver, para que a página e o total não contem as outras.
+		/// </summary>
+		private static string FiltrarUnidadesDoUsuario(OtmSqlConnection cn, string filter)
+		{
+			List<string> unidades = new List<string>();
+			using (var cmd = cn.CreateCommand())
+			{
+				cmd.CommandType = CommandType.Text;
+				cmd.CommandText = "SELECT DISTINCT UnidadeOrganizacionalId FROM Fiscal_NFSE_View" + (filter != string.Empty ? " WHERE " + filter : string.Empty);
+				using (SafeDataReader dr = new SafeDataReader(cmd.ExecuteReader()))
+				{
+					while (dr.Read())
+					{
+						Guid unidade = dr.GetGuid("UnidadeOrganizacionalId");
+						if (ApplicationContext.User.IsInRole(string.Format("Financeiro_UnidadeOrganizacionalGet_{0}", unidade.ToString())))
+							unidades.Add(string.Format("'{0}'", unidade));
+					}
+				}
+			}
+
+			string filtroUnidades = unidades.Count > 0 ? string.Format("UnidadeOrganizacionalId IN ({0})", string.Join(", ", unidades.ToArray())) : "1 = 0";
+			return filter != string.Empty ? string.Format("({0}) AND {1}", filter, filtroUnidades) : filtroUnidades;
 		}
 
 		#region Command 

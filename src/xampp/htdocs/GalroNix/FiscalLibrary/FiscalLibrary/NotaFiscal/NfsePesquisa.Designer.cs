@@ -430,16 +430,17 @@ namespace FiscalLibrary.NotaFiscal
         {
             get
             {
-                if (string.IsNullOrEmpty(this._rpsGeradoDataHoraDe))
+                DateTime data;
+                if (!DateTime.TryParse(this._rpsGeradoDataHoraDe, out data))
                     return null;
-                return DateTime.Parse(this._rpsGeradoDataHoraDe);
+                return data;
             }
             set
             {
                 if (value == null)
                     this.RpsGeradoDataHoraDe = string.Empty;
                 else
-                    this.RpsGeradoDataHoraDe = value.Value.ToString("dd/MM/yyyy");
+                    this.RpsGeradoDataHoraDe = value.Value.ToShortDateString();
             }
         }
         
@@ -466,16 +467,17 @@ namespace FiscalLibrary.NotaFiscal
         {
             get
             {
-                if (string.IsNullOrEmpty(this._rpsGeradoDataHoraAte))
+                DateTime data;
+                if (!DateTime.TryParse(this._rpsGeradoDataHoraAte, out data))
                     return null;
-                return DateTime.Parse(this._rpsGeradoDataHoraAte);
+                return data;
             }
             set
             {
                 if (value == null)
                     this.RpsGeradoDataHoraAte = string.Empty;
                 else
-                    this.RpsGeradoDataHoraAte = value.Value.ToString("dd/MM/yyyy");
+                    this.RpsGeradoDataHoraAte = value.Value.ToShortDateString();
             }
         }
 
