@@ -3567,11 +3567,11 @@ namespace FiscalLibrary.NotaFiscal
 					}
 					else
 				    {
-				        decimal receitaLiquida = Math.Round(this._valorServicos*_aliquotaIr,
+				        decimal valorIr = Math.Round(this._valorServicos*_aliquotaIr,
 				                                            2, MidpointRounding.AwayFromZero);
-				        if (receitaLiquida > 10.00m)
+				        if (valorIr > 10.00m)
 				        {
-				            this.ValorIr = receitaLiquida;
+				            this.ValorIr = valorIr;
 				        }
 				    }
 				}
@@ -3664,7 +3664,7 @@ namespace FiscalLibrary.NotaFiscal
 							   this._descontoCondicionado;
 		}
 
-		public static TalberiaCoreSF.Mensagem ObterPorSerieNumeroUnidade(string serie, int numero, System.Guid unidadeOrganizacionaId, out Nfse nfse)
+		public static TalberiaCoreSF.Mensagem ObterPorSerieNumeroUnidade(string serie, int numero, System.Guid unidadeOrganizacionalId, out Nfse nfse)
 		{
 			TalberiaCoreSF.Mensagem mensagemRetorno = new Mensagem();
 			nfse = null;
@@ -3673,7 +3673,7 @@ namespace FiscalLibrary.NotaFiscal
 			mensagemRetorno = NfseViewListInfo.TryGetId(string.Format("RpsSerie='{0}' AND RpsNumero={1} AND UnidadeOrganizacionalId='{2}'",
 		    	                           (serie ?? string.Empty).Replace("'", "''"),
 		        	                       numero,
-		            	                   unidadeOrganizacionaId),
+		            	                   unidadeOrganizacionalId),
 		                	               out nfseId);
 			if (!mensagemRetorno.Sucesso)
 			{
@@ -3772,20 +3772,20 @@ namespace FiscalLibrary.NotaFiscal
 
                 foreach(var item in auxBaseNfseDic)
                 {
-                    string temp1 = item.Value;
-                    if (temp1 != string.Empty && temp1.Substring(temp1.Length - 2, 2) == ", ")
-                        temp1 = temp1.Remove(temp1.Length - 2, 2);
+                    string numerosNfse = item.Value;
+                    if (numerosNfse != string.Empty && numerosNfse.Substring(numerosNfse.Length - 2, 2) == ", ")
+                        numerosNfse = numerosNfse.Remove(numerosNfse.Length - 2, 2);
                 
-                    auxBaseNfse.Append(string.Format("{0}Prestador CNPJ: {1} - NFSe: {2}", System.Environment.NewLine, item.Key, temp1));
+                    auxBaseNfse.Append(string.Format("{0}Prestador CNPJ: {1} - NFSe: {2}", System.Environment.NewLine, item.Key, numerosNfse));
                 }
                 
                 foreach(var item in auxBaseRpsDic)
                 {
-                    string temp2 = item.Value;
-                    if (temp2 != string.Empty && temp2.Substring(temp2.Length - 2, 2) == ", ")
-                        temp2 = temp2.Remove(temp2.Length - 2, 2);
+                    string numerosRps = item.Value;
+                    if (numerosRps != string.Empty && numerosRps.Substring(numerosRps.Length - 2, 2) == ", ")
+                        numerosRps = numerosRps.Remove(numerosRps.Length - 2, 2);
                 
-                    auxBaseRps.Append(string.Format("{0}Prestador CNPJ: {1} - RPS: {2}", System.Environment.NewLine, item.Key, temp2));
+                    auxBaseRps.Append(string.Format("{0}Prestador CNPJ: {1} - RPS: {2}", System.Environment.NewLine, item.Key, numerosRps));
                 }
             }
 

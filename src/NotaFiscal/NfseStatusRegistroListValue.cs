@@ -140,11 +140,11 @@ namespace FiscalLibrary.NotaFiscal
 
         public static NfseStatusRegistro GetTipo(string key)
         {
-            NfseStatusRegistroListValue rpsStatusRegistroListValue = NfseStatusRegistroListValue.Get();
+            NfseStatusRegistroListValue nfseStatusRegistroListValue = NfseStatusRegistroListValue.Get();
 
-            for (int i = 0; i < rpsStatusRegistroListValue.Count; i++)
+            for (int i = 0; i < nfseStatusRegistroListValue.Count; i++)
             {
-                if (rpsStatusRegistroListValue[i].Key == key)
+                if (nfseStatusRegistroListValue[i].Key == key)
                     return (NfseStatusRegistro)i;
             }
 
@@ -153,9 +153,9 @@ namespace FiscalLibrary.NotaFiscal
 
         public static string GetKey(NfseStatusRegistro tipo)
         {
-            NfseStatusRegistroListValue rpsStatusRegistroListValue = NfseStatusRegistroListValue.Get();
+            NfseStatusRegistroListValue nfseStatusRegistroListValue = NfseStatusRegistroListValue.Get();
 
-            return rpsStatusRegistroListValue[(int)tipo].Key;
+            return nfseStatusRegistroListValue[(int)tipo].Key;
         }
     }
 }

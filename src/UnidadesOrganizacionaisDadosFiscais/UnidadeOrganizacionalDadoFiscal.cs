@@ -892,7 +892,7 @@ namespace FiscalLibrary.UnidadesOrganizacionaisDadosFiscais
 		{
 		}
 		#endregion
-		#region Deleta ModificaSe
+		#region Delete
 
 		protected override void DataPortal_DeleteSelf()
 		{

@@ -271,7 +271,7 @@ namespace FiscalLibrary.NotaFiscal.CodigoVerificacao
 
         #region "Otimiza Mensagem de Resposta"
 
-        #region Httpget
+        #region TryGet
 
         #region [Csla]TryGet Negativado
         /// <summary>

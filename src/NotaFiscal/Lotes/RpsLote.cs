@@ -754,19 +754,19 @@ namespace FiscalLibrary.NotaFiscal.Lotes
             return base.Save();
         }
 
-        public static int ObterNumeroLote(Guid _rpsLoteId)
+        public static int ObterNumeroLote(Guid rpsLoteId)
         {
-            int _numeroLote = 0;
+            int numeroLote = 0;
 
-            if (_rpsLoteId != Guid.Empty)
+            if (rpsLoteId != Guid.Empty)
             {
                 RpsLote rpsLoteBO = null;
 
-                if (TryGet(_rpsLoteId, out rpsLoteBO).Sucesso)
-                { _numeroLote = rpsLoteBO.NumeroLote; }
+                if (TryGet(rpsLoteId, out rpsLoteBO).Sucesso)
+                { numeroLote = rpsLoteBO.NumeroLote; }
             }
 
-            return _numeroLote;
+            return numeroLote;
         }
 
         #endregion

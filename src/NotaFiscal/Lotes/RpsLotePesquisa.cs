@@ -486,15 +486,15 @@ namespace FiscalLibrary.NotaFiscal.Lotes
                 _genericFilter = genericFilterDigitado;
             }
 
-            string _generatedFilter = filter.ToString();
+            string generatedFilter = filter.ToString();
 
-            if (_generatedFilter != string.Empty && _generatedFilter.Substring(_generatedFilter.Length - 5, 5) == " AND ")
-                _generatedFilter = _generatedFilter.Remove(_generatedFilter.Length - 5, 5);
+            if (generatedFilter != string.Empty && generatedFilter.Substring(generatedFilter.Length - 5, 5) == " AND ")
+                generatedFilter = generatedFilter.Remove(generatedFilter.Length - 5, 5);
 
-            if (_generatedFilter != string.Empty && _generatedFilter.Substring(_generatedFilter.Length - 5, 5) == " OR )")
-                _generatedFilter = _generatedFilter.Remove(_generatedFilter.Length - 5, 4);
+            if (generatedFilter != string.Empty && generatedFilter.Substring(generatedFilter.Length - 5, 5) == " OR )")
+                generatedFilter = generatedFilter.Remove(generatedFilter.Length - 5, 4);
 
-            _filter = _generatedFilter;
+            _filter = generatedFilter;
 
             return _filter;
         }

@@ -59,7 +59,7 @@ namespace FiscalLibrary.NotaFiscal.MunicipiosIBGE {
     }
     #endregion
 
-    #region Now Get
+    #region Get
     public static MunicipioIBGE Get(int codigo) {
       return DataPortal.Fetch<MunicipioIBGE>(new Criteria(codigo));
     }
@@ -82,7 +82,7 @@ namespace FiscalLibrary.NotaFiscal.MunicipiosIBGE {
     }
     #endregion
 
-    #region Now DataPortal_Create
+    #region DataPortal_Create
     [Serializable()]
     class Criteria
     {
@@ -111,7 +111,7 @@ namespace FiscalLibrary.NotaFiscal.MunicipiosIBGE {
     }
     #endregion
 
-    #region Now DataPortal_Fetch
+    #region DataPortal_Fetch
     private void DataPortal_Fetch(Criteria criteria)
     {
       using (OtmSqlConnection cn = new OtmSqlConnection(CoreDatabase.PrincipalConnections)) {
@@ -157,7 +157,7 @@ namespace FiscalLibrary.NotaFiscal.MunicipiosIBGE {
     }
     #endregion
 
-    #region Now DataPortal_Insert
+    #region DataPortal_Insert
     protected override void DataPortal_Insert()
     {
       using (OtmSqlConnection cn = new OtmSqlConnection(CoreDatabase.PrincipalConnections)) {        
@@ -178,7 +178,7 @@ namespace FiscalLibrary.NotaFiscal.MunicipiosIBGE {
     }
     #endregion
 
-    #region Now AddInsParameters
+    #region AddInsParameters
     private void AddInsertParameters(OtmSqlCommand cm) {
       cm.Parameters.AddWithValue("@Codigo", _codigo);
       cm.Parameters.AddWithValue("@Municipio", _municipio);
@@ -186,7 +186,7 @@ namespace FiscalLibrary.NotaFiscal.MunicipiosIBGE {
     }
     #endregion
 
-    #region Now DataPortal_Update
+    #region DataPortal_Update
     protected override void DataPortal_Update()
     {
       using (OtmSqlConnection cn = new OtmSqlConnection(this._databaseConnection)) {
@@ -209,7 +209,7 @@ namespace FiscalLibrary.NotaFiscal.MunicipiosIBGE {
 
     #endregion
 
-    #region Now AddUpdateParameters
+    #region AddUpdateParameters
     private void AddUpdateParameters(OtmSqlCommand cm) {
       cm.Parameters.AddWithValue("@Codigo", _codigo);
       cm.Parameters.AddWithValue("@Municipio", _municipio);
@@ -217,12 +217,12 @@ namespace FiscalLibrary.NotaFiscal.MunicipiosIBGE {
     }
     #endregion
 
-    #region Now UpdateChildren
+    #region UpdateChildren
     private void UpdateChildren(OtmSqlConnection cn) {
     }
     #endregion
 
-    #region Now DataPortal_DeleteSelf
+    #region DataPortal_DeleteSelf
     protected override void DataPortal_DeleteSelf()
     {
       this.DataPortal_Delete(new Criteria(this._codigo)); 

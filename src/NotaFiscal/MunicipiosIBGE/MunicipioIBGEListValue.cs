@@ -13,7 +13,7 @@ namespace FiscalLibrary.NotaFiscal.MunicipiosIBGE {
     private MunicipioIBGEListValue() { }
     #endregion
 
-    #region Now Get
+    #region Get
     public static MunicipioIBGEListValue Get(string uf) {
       return DataPortal.Fetch<MunicipioIBGEListValue>(new FilterCriteria(uf));
     }
@@ -23,7 +23,7 @@ namespace FiscalLibrary.NotaFiscal.MunicipiosIBGE {
     }
     #endregion
 
-    #region Now DataPortal_Fetch
+    #region DataPortal_Fetch
     [Serializable]
     private class FilterCriteria {
       public bool InitialValueEnabled = false;

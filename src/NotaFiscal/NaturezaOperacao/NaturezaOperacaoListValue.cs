@@ -13,7 +13,7 @@ namespace FiscalLibrary.NotaFiscal.NaturezaOperacao {
     private NaturezaOperacaoListValue() { }
     #endregion
 
-    #region Now Get
+    #region Get
     public static NaturezaOperacaoListValue Get(string municipio) {
       return DataPortal.Fetch<NaturezaOperacaoListValue>(new FilterCriteria(municipio));
     }
@@ -25,7 +25,7 @@ namespace FiscalLibrary.NotaFiscal.NaturezaOperacao {
     }
     #endregion
 
-    #region Now DataPortal_Fetch
+    #region DataPortal_Fetch
     [Serializable]
     private class FilterCriteria {
       public bool InitialValueEnabled = false;

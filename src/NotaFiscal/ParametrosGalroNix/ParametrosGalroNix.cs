@@ -861,15 +861,15 @@ namespace FiscalLibrary.NotaFiscal.ParametrosGalroNix
             Mensagem mensagem = new Mensagem();
             businessObject = null;
 
-            ParametrosGalroNixViewListInfo _listInfo;
-            mensagem = ParametrosGalroNixViewListInfo.TryGetByUnidadeOrganizacionalId(unOrganizacionalId, out _listInfo);
+            ParametrosGalroNixViewListInfo listInfo;
+            mensagem = ParametrosGalroNixViewListInfo.TryGetByUnidadeOrganizacionalId(unOrganizacionalId, out listInfo);
 
-            if (!mensagem.Sucesso || _listInfo.Count == 0)
+            if (!mensagem.Sucesso || listInfo.Count == 0)
                 return mensagem;
 
             try
             {
-                businessObject = Get(_listInfo[0].Id);
+                businessObject = Get(listInfo[0].Id);
             }
             catch (Exception ex)
             {

@@ -164,7 +164,7 @@ namespace FiscalLibrary.NotaFiscal.Series
         }
         #endregion
 
-        #region Exists Command
+        #region Create
 
         [RunLocal]
         protected override void DataPortal_Create()

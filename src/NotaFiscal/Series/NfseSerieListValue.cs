@@ -31,7 +31,7 @@ namespace FiscalLibrary.NotaFiscal.Series
         }
         #endregion
 
-        #region Exists Command
+        #region FilterCriteria
 
         [Serializable()]
         private class FilterCriteria
