@@ -521,7 +521,7 @@ namespace FiscalLibrary.ContatosDadosFiscais
         /// <returns>Retorna Mensagem.</returns>
         public static TalberiaCoreSF.Mensagem TrySave(ref ContatoDadoFiscal businessObject)
         {
-            TalberiaCoreSF.Mensagem Msg = new TalberiaCoreSF.Mensagem();
+            TalberiaCoreSF.Mensagem msg = new TalberiaCoreSF.Mensagem();
             try
             {
                 if (businessObject == null)
@@ -532,25 +532,25 @@ namespace FiscalLibrary.ContatosDadosFiscais
             }
             catch (System.Exception e)
             {
-                Msg = new TalberiaCoreSF.Mensagem(string.Format(TalberiaCoreSF.MensagemDefeitoSF.ArgumentoNulo, e.StackTrace));
-                return Msg;
+                msg = new TalberiaCoreSF.Mensagem(string.Format(TalberiaCoreSF.MensagemDefeitoSF.ArgumentoNulo, e.StackTrace));
+                return msg;
             }
             // Verifica se o objeto não é válido.
             try
             {
                 if (!businessObject.IsValid)
                 {
-                    Msg = new TalberiaCoreSF.Mensagem(string.Format(TalberiaCoreSF.MensagemErroSF.ObjetoNaoValido, businessObject.BrokenRulesCollection.ToString()));
-                    return Msg;
+                    msg = new TalberiaCoreSF.Mensagem(string.Format(TalberiaCoreSF.MensagemErroSF.ObjetoNaoValido, businessObject.BrokenRulesCollection.ToString()));
+                    return msg;
                 }
                 businessObject.ApplyEdit();
                 businessObject = businessObject.Save();
             }
             catch (System.Exception e)
             {
-                TalberiaCoreSF.ExceptionHandlerBlock.CatchSaveBlock(e, ref Msg);
+                TalberiaCoreSF.ExceptionHandlerBlock.CatchSaveBlock(e, ref msg);
             }
-            return Msg;
+            return msg;
         }
 
         #endregion

@@ -96,8 +96,7 @@ namespace FiscalLibrary.ContatosDadosFiscais
         /// <returns>Unique object identifier</returns>
         public static Guid GetId(string filter)
         {
-            GetIdCommand result = DataPortal.Execute<GetIdCommand>(new GetIdCommand(filter));
-            return result.Id;
+            return DataPortal.Execute<GetIdCommand>(new GetIdCommand(filter)).Id;
         }
         
         /// <summary>
@@ -106,8 +105,7 @@ namespace FiscalLibrary.ContatosDadosFiscais
         /// <param name="filter">Records Criteria (sql)</param>
         public static int GetCount(string filter)
         {
-            GetCountCommand result = DataPortal.Execute<GetCountCommand>(new GetCountCommand(filter));
-            return result.Count;
+            return DataPortal.Execute<GetCountCommand>(new GetCountCommand(filter)).Count;
         }
 
         public SortedBindingList<ContatoDadoFiscalViewChildInfo> GetSortedList()

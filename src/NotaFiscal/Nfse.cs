@@ -2061,10 +2061,9 @@ namespace FiscalLibrary.NotaFiscal
                 if(_nfseBaseRetencaoViewListInfo == null)
                     return false;
               
-                string prestadorCnpj = _prestadorCnpj; 
                 foreach(FiscalLibrary.NotaFiscal.Retencoes.NfseBaseRetencaoViewChildInfo itemInfo in _nfseBaseRetencaoViewListInfo)
                 {
-                    if(prestadorCnpj != itemInfo.PrestadorCnpj)
+                    if(_prestadorCnpj != itemInfo.PrestadorCnpj)
                     {
                         return true;
                     }                
@@ -3561,8 +3560,7 @@ namespace FiscalLibrary.NotaFiscal
 																		tomadorCpfCnpj);
 							}
 							
-							decimal totalIrrfRetido = retencoesIrrfList.ValorIrTotal;
-							AtualizarCalculoIrrf(totalServicos, totalIrrfRetido);
+							AtualizarCalculoIrrf(totalServicos, retencoesIrrfList.ValorIrTotal);
 						}
 					}
 					else
@@ -3643,8 +3641,7 @@ namespace FiscalLibrary.NotaFiscal
 
 			if ((_tomadorRetemPCC && _servicoCnaeRetemPCC))
 			{
-				decimal baseCalculoImposto = 0m;
-				baseCalculoImposto = totalRetencao/totalPercentual;
+				decimal baseCalculoImposto = totalRetencao/totalPercentual;
 				decimal valorTotalPCCsemDecimal =
 					Math.Round(totalRetencao, 2, MidpointRounding.AwayFromZero);
 				this.ValorPis =
@@ -3820,8 +3817,7 @@ namespace FiscalLibrary.NotaFiscal
                         {
                             StringBuilder descricao = new StringBuilder(item.Descricao);
                             TagManager.Convert(descricao, classInfoCollection);
-                            string temp = Calculator.EvaluateTextExpression(descricao.ToString());
-                            auxDiscriminAdicional.AppendLine(temp);
+                            auxDiscriminAdicional.AppendLine(Calculator.EvaluateTextExpression(descricao.ToString()));
                         }
                     }
                 }

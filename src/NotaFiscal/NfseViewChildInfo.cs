@@ -432,7 +432,7 @@ namespace FiscalLibrary.NotaFiscal
 
         public string Discriminacao
         {
-            get { return _discriminacao.Replace("\r\n", "\r\n"); }
+            get { return _discriminacao; }
         }
 
         public string Descricao

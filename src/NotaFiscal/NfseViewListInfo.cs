@@ -464,14 +464,11 @@ namespace FiscalLibrary.NotaFiscal
 
         public static Mensagem ObterPorRpsLoteId(Guid rpsLoteId, out NfseViewListInfo nfseViewListInfo, bool verTodosLancamentos)
         {
-            Mensagem mensagem = new Mensagem();
-            nfseViewListInfo = null;
             return TryGet(string.Format("RpsLoteId='{0}'", rpsLoteId.ToString()), out nfseViewListInfo, verTodosLancamentos);
         }
 
         public static Mensagem GetByTomadorRpsSerieRpsNumeroUnidade(string tomadorCpfCnpj, string rpsSerie, int rpsNumero, Guid unidadeOrganizacionalId, out NfseViewListInfo viewListInfo, bool verTodosLancamentos)
         {
-            viewListInfo = null;
             tomadorCpfCnpj = FormatHelpers.FormatarCpfCnpj(tomadorCpfCnpj);
             return TryGet(string.Format("TomadorCpfCnpj='{0}' AND RpsSerie='{1}' AND RpsNumero={2} AND UnidadeOrganizacionalId='{3}'", EscaparAspas(tomadorCpfCnpj), EscaparAspas(rpsSerie), rpsNumero, unidadeOrganizacionalId), out viewListInfo, verTodosLancamentos);
         }
@@ -483,8 +480,6 @@ namespace FiscalLibrary.NotaFiscal
 
         public static Mensagem GetByRpsSerieNfseNumeroUnidade(string rpsSerie, string nfseNumero, Guid unidadeOrganizacionalId, out NfseViewListInfo viewListInfo, bool verTodosLancamentos)
         {
-            viewListInfo = null;
-            Mensagem mensagem = new Mensagem();
             return TryGet(string.Format("NfseNumero='{0}' AND RpsSerie='{1}' AND UnidadeOrganizacionalId='{2}'", EscaparAspas(nfseNumero), EscaparAspas(rpsSerie), unidadeOrganizacionalId), out viewListInfo, verTodosLancamentos);
         }
 
@@ -520,7 +515,7 @@ namespace FiscalLibrary.NotaFiscal
 
         public List<NfseViewChildInfo> NotasFiscaisReteramPCC()
         {
-            List<NfseViewChildInfo> lista = new List<NfseViewChildInfo>(new NfseViewListInfo());
+            List<NfseViewChildInfo> lista = new List<NfseViewChildInfo>();
             this._totalizadores.ValorLiquidoTotal = 0;
             this._totalizadores.ValorTotal = 0;
             this._totalizadores.ValorTotalPCC = 0;

@@ -9,7 +9,8 @@ using CoreLibrary;
 using TalberiaCsla;
 using TalberiaCoreSF;
 using Mensagens;
-using PrincipalLibrary.UnidadesOrganizacionais.PadraoNfse; using PadraoMunicipio = PrincipalLibrary.UnidadesOrganizacionais.PadraoNfse.PadraoNfseMunicipio.PadraoMunicipio;
+using PrincipalLibrary.UnidadesOrganizacionais.PadraoNfse;
+using PadraoMunicipio = PrincipalLibrary.UnidadesOrganizacionais.PadraoNfse.PadraoNfseMunicipio.PadraoMunicipio;
 
 namespace FiscalLibrary.UnidadesOrganizacionaisDadosFiscais
 {

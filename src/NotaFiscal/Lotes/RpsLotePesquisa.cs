@@ -391,7 +391,6 @@ namespace FiscalLibrary.NotaFiscal.Lotes
 
         public string GetFilter()
         {
-            System.Globalization.CultureInfo ci = new System.Globalization.CultureInfo("en-US");
             System.Text.StringBuilder filter = new System.Text.StringBuilder();
 
             if (_id != Guid.Empty)

@@ -83,7 +83,6 @@ namespace FiscalLibrary.NotaFiscal.MunicipiosIBGE {
     }
 
     public string GetFilter() {
-      System.Globalization.CultureInfo provider = new System.Globalization.CultureInfo("en-US");
       StringBuilder gf = new StringBuilder();
 
       if (this._municipio != string.Empty) {

@@ -168,9 +168,7 @@ namespace FiscalLibrary.NotaFiscal.ParametrosGalroNix
 
                 PadraoNfseMunicipio padraoNfseMunicipio = new PadraoNfseMunicipio(municipio);
 
-                string filepath = string.Format(@"{0}\Templates\Impressao\Brasoes\{1}.jpg", DiretorioPadrao, padraoNfseMunicipio.Municipio);
-
-                return filepath;
+                return string.Format(@"{0}\Templates\Impressao\Brasoes\{1}.jpg", DiretorioPadrao, padraoNfseMunicipio.Municipio);
             }
         }
         public string LogotipoEmitente
