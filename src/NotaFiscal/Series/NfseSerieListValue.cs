@@ -88,7 +88,7 @@ namespace FiscalLibrary.NotaFiscal.Series
 
                         while (dr.Read())
                         {
-                            if (dr.GetBoolean("Ativo") == true || dr.GetGuid("Id").Equals(criteria.ValorAtual))
+                            if (dr.GetBoolean("Ativo") || dr.GetGuid("Id").Equals(criteria.ValorAtual))
                             {
                                 this.Add(new NameValuePair(dr.GetGuid("Id"), dr.GetString("NomeSerie")));
                             }

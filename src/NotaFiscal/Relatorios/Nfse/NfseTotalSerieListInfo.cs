@@ -18,10 +18,10 @@ namespace FiscalLibrary.NotaFiscal.Relatorios.Nfse
     private NfseTotalSerieListInfo()
     { /* require use of factory methods */ }
 
-    public static NfseTotalSerieListInfo Get(DateTime DataInicial, DateTime DataFinal, string rpsSerie)
+    public static NfseTotalSerieListInfo Get(DateTime dataInicial, DateTime dataFinal, string rpsSerie)
     {
       return DataPortal.Fetch<NfseTotalSerieListInfo>(
-        new FilterCriteria(DataInicial, DataFinal, rpsSerie)
+        new FilterCriteria(dataInicial, dataFinal, rpsSerie)
       );
     }
 
@@ -35,10 +35,10 @@ namespace FiscalLibrary.NotaFiscal.Relatorios.Nfse
       public DateTime DataFinal = DateTime.Today;
       public string RpsSerie = string.Empty;    
 
-      public FilterCriteria(DateTime DataInicial, DateTime DataFinal, string rpsSerie)
+      public FilterCriteria(DateTime dataInicial, DateTime dataFinal, string rpsSerie)
       {
-        this.DataInicial = DataInicial;
-        this.DataFinal = DataFinal;
+        this.DataInicial = dataInicial;
+        this.DataFinal = dataFinal;
         this.RpsSerie = rpsSerie;
       }
     }
